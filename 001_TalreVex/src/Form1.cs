@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Reflection;
 using System.Drawing;
+using BMPconvert;
 
 namespace TalreVex
 {
@@ -129,9 +130,7 @@ namespace TalreVex
             // Folder of the assembly file without a trailing backslash: C:\App\Bin\x.exe gives
             // C:\App\Bin.
             Assembly assembly = Assembly.GetExecutingAssembly();
-            string sFolder = assembly.Location;
-            int nIndex = sFolder.LastIndexOf('\\');
-            return sFolder.Substring(0, nIndex);
+            return Path.GetDirectoryName(assembly.Location);
         }
         //***************************************************
         public String GetIniFilePath()
@@ -139,8 +138,7 @@ namespace TalreVex
             // The setup file sits in a Data folder beside the executable's folder: C:\App\Bin
             // gives C:\App\Data\HTMLEditSetup.ini.
             String sFileFolder = GetExeFolder();
-            int nIndex = sFileFolder.LastIndexOf('\\');
-            String sFname = sFileFolder.Substring(0, nIndex) + "\\Data\\HTMLEditSetup.ini";
+            String sFname = Path.GetDirectoryName(sFileFolder) + "\\Data\\HTMLEditSetup.ini";
             return sFname;
         }
 

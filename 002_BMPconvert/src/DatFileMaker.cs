@@ -59,7 +59,8 @@ namespace BMPconvert
             BinaryReader ReaderTemporaryFile = new BinaryReader(File.Open(FileName, FileMode.Open));
             try
             {
-                int SlachLocation = FileName.LastIndexOf('\\') + 1;
+                // Names from a directory listing may end their folder part in '/' (Mono).
+                int SlachLocation = FileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
                 // BinaryWriter writes each char in its Encoding (Default here), so non-ASCII names
                 // can take more than one byte.
                 string StringToWrite = PathToAdd + FileName.Substring(SlachLocation, FileName.Length - SlachLocation);

@@ -70,7 +70,7 @@ namespace BMPconvert {
             this.SDmode.TabIndex = 5;
             this.SDmode.Text = "uSD-card";
             this.SDmode.UseVisualStyleBackColor = true;
-            this.SDmode.CheckStateChanged += new System.EventHandler(this.SDmode_CheckStateChanged);
+            this.SDmode.CheckedChanged += new System.EventHandler(this.SDmode_CheckStateChanged);
             // 
             // TransparencyImages
             // 

@@ -217,7 +217,8 @@ namespace BMPconvert {
                 SecondLetter = -1;
                 ThirdLetter = -1;
                 ProjectFileNames = new List<string>();
-                // read all filenames from the project folder
+                // read all filenames from the project folder. A listing may end its folder part in
+                // '/' (Mono), so both separators end it.
                 string[] files = Directory.GetFiles(GlobalVar.m_strProjectFolder);
                 string[] filesSym;
                 if(GlobalVar.UseRelativePath)
@@ -226,14 +227,14 @@ namespace BMPconvert {
                     filesSym = Directory.GetFiles(GlobalVar.m_strProjectFolder + @"\symbols");
                 foreach(string file in files) {
                     string shortfile = "";
-                    shortfile = file.Substring(file.LastIndexOf('\\') + 1);
+                    shortfile = file.Substring(file.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
                     shortfile = shortfile.Substring(0, shortfile.LastIndexOf('.'));
                     ProjectFileNames.Add(shortfile);
                 }
                 // read all filenames from the project/symbols folder
                 foreach(string file in filesSym) {
                     string shortfile = "";
-                    shortfile = file.Substring(file.LastIndexOf('\\') + 1);
+                    shortfile = file.Substring(file.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
                     shortfile = shortfile.Substring(0, shortfile.LastIndexOf('.'));
                     ProjectFileNames.Add(shortfile);
                 }

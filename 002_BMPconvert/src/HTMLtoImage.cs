@@ -514,19 +514,40 @@ namespace BMPconvert
                 }
                 PNGName = GlobalVar.m_strExeFolder + "\\TemporaryFiles\\" + PNGName;
 
-                Point Pnt = new Point(0, 0);
-                // The capture rectangle is page-sized and placed in screen coordinates at the
-                // browser's client origin plus a fixed offset.
-                Pnt = Program.MainForm.webBrowser2.PointToScreen(Pnt);
-                using (Bitmap DigitalImage = CaptureScreen.GetDesktopImage(
-                    Pnt.X + 12, Pnt.Y + 17, GlobalVar.PageWidth, GlobalVar.PageHeight))
-                {
-                    DigitalImage.Save(PNGName, System.Drawing.Imaging.ImageFormat.Png);
-                }
+                Capture(Program.MainForm.webBrowser2, PNGName, GlobalVar.PageWidth, GlobalVar.PageHeight);
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Convert error: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Captures the page shown in another browser, the graphics editor's, into the PNG file
+        /// sTable[1], sTable[2] pixels wide and sTable[3] high. Errors are shown as in Convert(int).
+        /// </summary>
+        static public void Convert(String[] sTable, WebBrowser browser)
+        {
+            try
+            {
+                Capture(browser, sTable[1], int.Parse(sTable[2]), int.Parse(sTable[3]));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Convert error: " + ex.Message);
+            }
+        }
+
+        static private void Capture(WebBrowser browser, string PNGName, int Width, int Height)
+        {
+            Point Pnt = new Point(0, 0);
+            // The capture rectangle is page-sized and placed in screen coordinates at the
+            // browser's client origin plus a fixed offset.
+            Pnt = browser.PointToScreen(Pnt);
+            using (Bitmap DigitalImage = CaptureScreen.GetDesktopImage(
+                Pnt.X + 12, Pnt.Y + 17, Width, Height))
+            {
+                DigitalImage.Save(PNGName, System.Drawing.Imaging.ImageFormat.Png);
             }
         }
     }
@@ -571,6 +592,35 @@ namespace BMPconvert
             );
 
         public const int SRCCOPY = 0x00CC0020; // BitBlt dwRop parameter
+    }
+
+    public class PlatformInvokeUSER32
+    {
+        [DllImport("user32.dll", EntryPoint = "GetDesktopWindow")]
+        public static extern IntPtr GetDesktopWindow();
+
+        [DllImport("user32.dll", EntryPoint = "GetDC")]
+        public static extern IntPtr GetDC(IntPtr ptr);
+
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        public static extern IntPtr ReleaseDC(IntPtr hWnd, IntPtr hDc);
+
+        /// <summary>
+        /// The window whose DC is in screen coordinates, as the capture point is.
+        /// </summary>
+        public static IntPtr GetWindow()
+        {
+            return GetDesktopWindow();
+        }
+    }
+
+    /// <summary>
+    /// A width and height in pixels.
+    /// </summary>
+    public struct SIZE
+    {
+        public int cx;
+        public int cy;
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ namespace BMPconvert
                                             string[] tmp = tag["DalsavelHref"].Value.Split(new char[] { '.', '#', ':' });
                                             foreach (string file in System.IO.Directory.GetFiles(Path, tmp[0] + "_*." + tmp[1]))
                                             {
-                                                int dynloc = file.LastIndexOf('\\');
+                                                int dynloc = file.LastIndexOfAny(new char[] { '\\', '/' });
                                                 string newdynlink = file.Substring(dynloc + 1).ToUpper();
                                                 int i;
                                                 for (i = 0; i < LinkList.Count; i++)

@@ -189,6 +189,7 @@ namespace BMPconvert
             {
                 System.IO.Directory.CreateDirectory(GlobalVar.m_strExeFolder + "\\UserFiles\\");
             }
+            File.WriteAllText(sUserFilesFolder, CFile.ToString(), Encoding.Default);
             
             Font myfont = new Font("Tahoma", 12, FontStyle.Regular, GraphicsUnit.Pixel);
             FontMaker.GenerateFontFile(myfont);
@@ -360,6 +361,7 @@ namespace BMPconvert
             {
                 System.IO.Directory.CreateDirectory(GlobalVar.m_strExeFolder + "\\UserFiles\\");
             }
+            File.WriteAllText(sUserFilesFolder, CFile.ToString(), Encoding.Default);
 
             SaveStruct.CloseFile(); // CLOSE FILE
             

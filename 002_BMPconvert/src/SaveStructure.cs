@@ -485,9 +485,11 @@ namespace BMPconvert
 
             LinkTocheck = LinkTocheck + ".bin";
 
-            StringToCheck = StringToCheck + '\\' + LinkTocheck;
+            // Only the file name is lower-cased; the folder keeps its case for file systems that
+            // tell cases apart.
+            StringToCheck = StringToCheck + '\\' + LinkTocheck.ToLower();
 
-            BinWriter = new M24_BinWriter(StringToCheck.ToLower());
+            BinWriter = new M24_BinWriter(StringToCheck);
 
             return LinkTocheck;
         }
