@@ -10,11 +10,11 @@ namespace Tests
     static class Folders
     {
         /// <summary>
-        /// A new empty folder under the temporary folder.
+        /// A new empty folder beside the test assembly, so that the build's clean-up takes it too.
         /// </summary>
         public static string New(string name)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "dt_" + name + "_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestFolders", name + "_" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(folder);
             return folder;
         }
