@@ -246,8 +246,9 @@ namespace TalreVex
                 }
             }
             // Entries are '$'-separated, each name#text0¤text1¤..., one text per language;
-            // ReadLanguageFile rebuilds this same format.
-            String[] Src_Table = sFdata.Split(new char[] { '$' });
+            // ReadLanguageFile rebuilds this same format, ending each entry in '$', so the empty
+            // piece after the last one is skipped.
+            String[] Src_Table = sFdata.Split(new char[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
 
 
 
@@ -485,15 +486,16 @@ namespace TalreVex
                     }
                     if ( sTable[0] == "UseSaveCommand" )
                     {
-                        // bool.Parse accepts only true or false in any case; any other value
-                        // throws, skipping the title and symbol groups while keeping values
-                        // already read.
-                        bool bLocal = bool.Parse(sTable[1].ToLower() );
+                        // Only true or false, in any case, turn the option on or off; any other
+                        // value leaves it off, and the rest of the file is still read.
+                        bool bLocal;
+                        bool.TryParse(sTable[1].ToLower(), out bLocal);
                         m_bUseSaveCommand = bLocal;
                     }
                     if (sTable[0] == "AutoOpenDalsavelIndex")
                     {
-                        bool bLocal = bool.Parse(sTable[1].ToLower());
+                        bool bLocal;
+                        bool.TryParse(sTable[1].ToLower(), out bLocal);
                         m_bAutoOpenDalsavelIndex = bLocal;
                     }
                     if (sTable[0] == "ManufacturerName")
@@ -718,19 +720,29 @@ namespace TalreVex
 
             if (sSaveFileName != null && sData != null)
             {
-                if (bNonUnicode)
+                try
                 {
-                    using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.GetEncoding(1252)))
+                    if (bNonUnicode)
                     {
-                        sw.Write(FormatFile(sData));
+                        using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.GetEncoding(1252)))
+                        {
+                            sw.Write(FormatFile(sData));
+                        }
+                    }
+                    else
+                    {
+                        using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.UTF8))
+                        {
+                            sw.Write(FormatFile(sData));
+                        }
                     }
                 }
-                else
+                catch (Exception e)
                 {
-                    using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.UTF8))
-                    {
-                        sw.Write(FormatFile(sData));
-                    }
+                    // As in JS_callback_SaveFile, the page keeps its edits when the file can't be
+                    // written.
+                    MessageBox.Show(e.Message, "Error! Save failed");
+                    return;
                 }
 
                 // The page is told to open the file just written.
@@ -748,7 +760,7 @@ namespace TalreVex
             return sContents;
         }
         //***************************************************
-        public void JS_callback_SaveFile(String[] sTable)
+        public bool JS_callback_SaveFile(String[] sTable)
         {
             String sData = null;
             String sSaveFileName = null;
@@ -764,38 +776,40 @@ namespace TalreVex
             
             if (sSaveFileName != null && sData != null)
             {
-                if (bNonUnicode)
+                try
                 {
-                    try
+                    if (bNonUnicode)
                     {
                         using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.GetEncoding(1252)))
                         {
                             sw.Write(FormatFile(sData));
                         }
                     }
-                    catch (Exception e)
+                    else
                     {
-                        // Shows whether the file is read-only and offers the full exception;
-                        // ext_SetFileToOpen below still runs.
-                        FileInfo inf = new FileInfo(sSaveFileName);
-                        DialogResult d = MessageBox.Show("    More info ?", "Error! Save failed" + (inf.IsReadOnly ? ", file is read only" : ""), MessageBoxButtons.YesNo);
-                        
-                        if (d == DialogResult.Yes)
+                        using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.UTF8))
                         {
-                            MessageBox.Show(e.ToString());
+                            sw.Write(FormatFile(sData));
                         }
                     }
                 }
-                else
+                catch (Exception e)
                 {
-                    using (StreamWriter sw = new StreamWriter(sSaveFileName, false, Encoding.UTF8))
+                    // Shows whether the file is read-only and offers the full exception. The
+                    // page is not told to reopen the file, so it keeps the unsaved edits.
+                    FileInfo inf = new FileInfo(sSaveFileName);
+                    DialogResult d = MessageBox.Show("    More info ?", "Error! Save failed" + (inf.IsReadOnly ? ", file is read only" : ""), MessageBoxButtons.YesNo);
+                    
+                    if (d == DialogResult.Yes)
                     {
-                        sw.Write(FormatFile(sData));
+                        MessageBox.Show(e.ToString());
                     }
+                    return false;
                 }
 
                 InvokeScript("ext_SetFileToOpen", new String[1] { sSaveFileName });
             }
+            return true;
         }
         //***************************************************
         private void timer1_Tick(object sender, EventArgs e)
@@ -830,7 +844,8 @@ namespace TalreVex
                     String[] F_Html = sF_Html.Split(new char[] { '#' });
                     m_sCurrentFolder = F_Html[1];
                     m_sCurrentFileName = F_Html[2];
-                    JS_callback_SaveFile(F_Html);
+                    // A failed save keeps the form open, with the edits still in the page.
+                    e.Cancel = !JS_callback_SaveFile(F_Html);
                 }
             }
 
