@@ -152,10 +152,19 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(project, "symbols"));
             File.WriteAllText(Path.Combine(project, "a.htm"), "");
             File.WriteAllText(Path.Combine(project, "b.png"), "");
+            File.WriteAllText(Path.Combine(project, "d"), "");
             File.WriteAllText(Path.Combine(project, "symbols/c.png"), "");
 
-            Assert.Equal("d", Form1.NextShortName(true));
-            Assert.Equal("e", Form1.NextShortName(false));
+            Assert.Equal("e", Form1.NextShortName(true));
+            Assert.Equal("f", Form1.NextShortName(false));
+
+            // A relative symbols folder is found from the executable's folder.
+            string symbols = Folders.New("symbols");
+            File.WriteAllText(Path.Combine(symbols, "e.png"), "");
+            GlobalVar.UseRelativePath = true;
+            GlobalVar.m_strRelativeSymbolsPath = "..\\" + Path.GetFileName(symbols);
+            Assert.Equal("c", Form1.NextShortName(true));
+            Assert.Equal("f", Form1.NextShortName(false));
         }
 
         [Fact]
@@ -169,7 +178,10 @@ namespace Tests
                 "<BGCOLOR bgColor=#ffffff>0\r\n" +
                 "<OBJECT style=\"LEFT: 10px; TOP: 20px; WIDTH: 100px; HEIGHT: 30px\" DalsavelType=\"DalsavelText\" DalsavelManualEnabled=\"0\" DalsavelPntId=\"POINT1\" DalsavelHideObject=\"0\" DalsavelHideValue=\"0\" DalsavelFrontColor=\"#000000\" DalsavelBgColor=\"\" DalsavelHref=\"\" DalsavelTextShowValue=\"1\" DalsavelBold=\"0\" DalsavelTextSize=\"12\" DalsavelTextBorder=\"0\" TextText0=\"21.5 °C\" TextColor0=\"#000000\" TextValue0=\"\">1\r\n" +
                 "<OBJECT style=\"LEFT: 10px; TOP: 100px; WIDTH: 20px; HEIGHT: 100px\" DalsavelType=\"DalsavelBar\" DalsavelManualEnabled=\"0\" DalsavelPntId=\"POINT2\" DalsavelHideObject=\"0\" DalsavelHideValue=\"0\" DalsavelFrontColor=\"#ff0000\" DalsavelBgColor=\"#ffffff\" DalsavelBarDirection=\"0\" MaxValue=\"100\" MiddleValue=\"\" MinValue=\"0\">2\r\n" +
-                "<OBJECT style=\"LEFT: 200px; TOP: 100px; WIDTH: 60px; HEIGHT: 30px\" DalsavelType=\"DalsavelBinaryPoint\" DalsavelManualEnabled=\"0\" DalsavelPntId=\"POINT3\" DalsavelHideObject=\"0\" DalsavelHideValue=\"0\" DalsavelFrontColor=\"#000000\" DalsavelBgColor=\"#00ff00\" DalsavelHref=\"page2.htm\" value=\"ON\">3\r\n");
+                "<OBJECT style=\"LEFT: 200px; TOP: 100px; WIDTH: 60px; HEIGHT: 30px\" DalsavelType=\"DalsavelBinaryPoint\" DalsavelManualEnabled=\"0\" DalsavelPntId=\"POINT3\" DalsavelHideObject=\"0\" DalsavelHideValue=\"0\" DalsavelFrontColor=\"#000000\" DalsavelBgColor=\"#00ff00\" DalsavelHref=\"page2.htm\" value=\"ON\">3\r\n" +
+                "<OBJECT style=\"LEFT: 10px; TOP: 60px; WIDTH: 100px; HEIGHT: 20px\" DalsavelType=\"DalsavelText\" DalsavelManualEnabled=\"0\" DalsavelPntId=\"\" DalsavelHideObject=\"0\" DalsavelHideValue=\"0\" DalsavelFrontColor=\"#000000\" DalsavelBgColor=\"\" DalsavelHref=\"\" DalsavelTextShowValue=\"1\" DalsavelBold=\"0\" DalsavelTextSize=\"12\" DalsavelTextBorder=\"0\" TextText1=\"states.txt\">4\r\n");
+            // The state texts of the last text come from a file in the project folder.
+            File.WriteAllText(Path.Combine(project, "states.txt"), "0,Off,#000000\r\n1,On,#00ff00\r\n");
 
             new MCUConverter().CreateInitFile(links, false);
             MCUConverter.CreateObjects(Folders.Win(list));
@@ -191,12 +203,13 @@ namespace Tests
             Assert.Equal(new ushort[] { 2, 10, 190, 100, 30, 0x0020, 0xFFFF, 0 }, records[0]);
             Assert.Equal(new ushort[] { 7, 10, 40, 20, 100, 0x001F, 0xFFFF, 3 }, records[1]);
             Assert.Equal(new ushort[] { 1, 200, 110, 60, 30, 0x0020, 0x07E0, 6 }, records[2]);
-            Assert.Equal(3, records.Count);
+            Assert.Equal(4, records.Count);
             Assert.Contains("\u0004\0M24_page2.bin\0", Encoding.ASCII.GetString(bin));
 
             string code = File.ReadAllText(Path.Combine(exe, "UserFiles/M24_page1.c"));
             Assert.Contains("void M24_PAGE1_InitObjects (void)", code);
             Assert.Contains("UW_SetOnClick(pDalsavelObject3, &M24_PAGE2_ShowObjects);", code);
+            Assert.Contains("static const UW_sText_t sDalsavelString4[] = {\r\n{\"Off\", 32, 0},\r\n{\"On\", 2016, 1},\r\n{\"\\0\", 0, 0},\r\n};\r\n", code);
             Assert.Contains("M24_PAGE1_InitObjects();", File.ReadAllText(Path.Combine(exe, "UserFiles/M24_Init.c")));
             Assert.EndsWith("DisplayPoint1 : real;\r\nDisplayPoint2 : real;\r\nDisplayPoint3 : real;\r\nEND_VAR\r\nEND_PROGRAM\r\n",
                 File.ReadAllText(Path.Combine(exe, "UserFiles/IEC/DisplayGlobalVariables.POE")));
@@ -259,6 +272,10 @@ namespace Tests
             Assert.Equal(2048 + table.Values.Sum(v => (long)(v[1] - v[0] + 1)), data.Length);
             Assert.True(File.Exists(Path.Combine(userFiles, "Log.txt")));
             Assert.Empty(Directory.GetFiles(Path.Combine(exe, "TemporaryFiles")));
+
+            // A step that fails is reported, not taken for a completed conversion.
+            Directory.Delete(Path.Combine(userFiles, "BinImages"), true);
+            Assert.False(form.CreateDatFileForDisplay());
         }
 
         [Fact]
@@ -285,6 +302,46 @@ namespace Tests
             Assert.Equal(0, BitConverter.ToUInt16(bin, (int)(20 + offsetTable)));
             Assert.Equal((int)(20 + widthTable + 3 + 2), bin.Length);
             Assert.Equal((ushort)'ä', BitConverter.ToUInt16(bin, bin.Length - 2));
+
+            // An italic glyph keeps all of its ink, even where that runs past its measured width.
+            File.WriteAllText(Path.Combine(project, "CharacterSet.txt"), "/", Encoding.UTF8);
+            Font italic = new Font("Tahoma", 40, FontStyle.Italic, GraphicsUnit.Pixel);
+            Assert.True(FontMaker.GenerateFontFile(italic));
+            byte[] slash = File.ReadAllBytes(Path.Combine(exe, "UserFiles", italic.Name.ToLower() + "30.bin"));
+            Assert.Equal(InkWidth('/', italic), slash[20 + BitConverter.ToUInt32(slash, 12)]);
+
+            // In manufacturer mode the tables also go out as C: extended codes in 16 bits, under
+            // a struct name with no spaces.
+            GlobalVar.ManufacturerMode = true;
+            File.WriteAllText(Path.Combine(project, "CharacterSet.txt"), "A€", Encoding.UTF8);
+            Font euro = new Font("Tahoma", 20, FontStyle.Regular, GraphicsUnit.Pixel);
+            Assert.True(FontMaker.GenerateFontFile(euro));
+            string code = File.ReadAllText(Path.Combine(exe, "UserFiles", euro.Name.ToLower() + "15.c"));
+            Assert.Contains("static const unsigned short UTF8_table[] = {\r\n8364,\r\n};", code);
+            Assert.Matches(@"const defFontStructureV2 s\w+15 = \{", code);
+
+            // Glyph data past 65535 bytes has no offset the table can hold: no font is made.
+            File.WriteAllText(Path.Combine(project, "CharacterSet.txt"), "ABCDEFGHIJKLMNOPQRSTUVWXYZ");
+            Font large = new Font("Tahoma", 200, FontStyle.Regular, GraphicsUnit.Pixel);
+            FontMaker.GenerateFontFile(large);
+            Assert.False(File.Exists(Path.Combine(exe, "UserFiles", large.Name.ToLower() + "150.bin")));
+            Assert.Contains("150.bin is too large", GlobalVar.Log.ToString());
+        }
+
+        /// <summary>
+        /// Columns from the first to the last inked one of the character drawn alone, one bit a
+        /// pixel.
+        /// </summary>
+        static int InkWidth(char c, Font font)
+        {
+            using (Bitmap bm = new Bitmap(200, 200))
+            using (Graphics g = Graphics.FromImage(bm))
+            {
+                g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
+                g.DrawString(c.ToString(), font, Brushes.Black, new Point(0, 0));
+                int[] inked = Enumerable.Range(0, 200).Where(x => Enumerable.Range(0, 200).Any(y => bm.GetPixel(x, y).A == 255)).ToArray();
+                return inked.Last() - inked.First() + 1;
+            }
         }
 
         [Fact]

@@ -70,6 +70,11 @@ namespace Tests
             Assert.Equal('\0', parser.Parse());
             Assert.Equal("/DIV", parser.GetTag().Name);
             Assert.True(parser.Eof());
+
+            // A '<' that starts no tag is text like any other character.
+            parser.Source = "a< 5";
+            Assert.Equal("a< 5", new string(new[] { parser.Parse(), parser.Parse(), parser.Parse(), parser.Parse() }));
+            Assert.True(parser.Eof());
         }
 
         [Fact]
@@ -86,7 +91,7 @@ namespace Tests
             GlobalVar.ManualModbusDevices = new List<ModbusDevice>();
             // address, type, register, count, as the page points ask for them
             int[][] reads = { new[] { 1, 8, 40, 10 }, new[] { 2, 8, 0, 1 }, new[] { 1, 9, 10, 1 }, new[] { 1, 8, 10, 5 },
-                              new[] { 2, 8, 0, 1 }, new[] { 1, 8, 70, 5 }, new[] { 1, 8, 15, 5 } };
+                              new[] { 2, 8, 0, 1 }, new[] { 1, 8, 70, 5 }, new[] { 1, 8, 15, 5 }, new[] { 1, 9, 5, 10 } };
             GlobalVar.ModbusDevices = reads.Select(r => new ModbusDevice { DeviceAddress = (ushort)r[0], DeviceType = (ushort)r[1],
                 DeviceReadReg = (ushort)r[2], DeviceWriteReg = (ushort)r[2], DeviceRegCount = (ushort)r[3] }).ToList();
 
@@ -98,8 +103,9 @@ namespace Tests
                 records.Add(new int[] { BitConverter.ToUInt16(bytes, offset + 4), BitConverter.ToUInt16(bytes, offset),
                     BitConverter.ToUInt16(bytes, offset + 6), BitConverter.ToUInt16(bytes, offset + 8), BitConverter.ToUInt16(bytes, offset + 2) });
             // 10+5 and 15+5 join end to end; 40+10 then fits one read of 50 from 10; 70+5 does not;
-            // the second address-2 read is a copy. Every read takes the TIMEOUT.
-            Assert.Equal(new[] { new[] { 1, 8, 10, 40, 250 }, new[] { 1, 8, 70, 5, 250 }, new[] { 1, 9, 10, 1, 250 }, new[] { 2, 8, 0, 1, 250 } }, records);
+            // 10+1 lies inside 5+10; the second address-2 read is a copy. Every read takes the
+            // TIMEOUT.
+            Assert.Equal(new[] { new[] { 1, 8, 10, 40, 250 }, new[] { 1, 8, 70, 5, 250 }, new[] { 1, 9, 5, 10, 250 }, new[] { 2, 8, 0, 1, 250 } }, records);
         }
 
         [Fact]
@@ -123,7 +129,29 @@ namespace Tests
             Assert.Equal(4096 + 60, bytes.Length);
             Assert.All(bytes.Skip(60 * 38).Take(4096 - 60 * 38), b => Assert.Equal(0xFF, b));
             Assert.Equal(Enumerable.Range(0, 60).Select(i => (byte)i), bytes.Skip(4096));
+            // Each entry's start and end point at its byte after the grown table.
+            Assert.Equal(Enumerable.Range(0, 60).Select(i => (uint)(4096 + i)), Enumerable.Range(0, 60).Select(i => BitConverter.ToUInt32(bytes, 38 * i + 30)));
+            Assert.Equal(Enumerable.Range(0, 60).Select(i => (uint)(4096 + i)), Enumerable.Range(0, 60).Select(i => BitConverter.ToUInt32(bytes, 38 * i + 34)));
             Assert.Equal(260096 - 2048, GlobalVar.MaxInternalMemory);
+        }
+
+        [Fact]
+        public void ThePageFilesFirstPointKeepsItsLimits()
+        {
+            string folder = Folders.New("point");
+            GlobalVar.ShortLinks = new AttributeList();
+            SaveStructure point = new SaveStructure();
+            point.OpenFile(Folders.Win(Path.Combine(folder, "M24_page.txt")));
+
+            point.SetMin(0);
+            point.SetMax(100);
+            point.WritePointToFile();
+            point.CloseFile();
+
+            // Min and max follow the 8-byte file header and the point's first 20 bytes.
+            byte[] bytes = File.ReadAllBytes(Path.Combine(folder, "m24_page.bin"));
+            Assert.Equal(0, BitConverter.ToInt32(bytes, 8 + 20));
+            Assert.Equal(100, BitConverter.ToInt32(bytes, 8 + 28));
         }
     }
 }

@@ -15,7 +15,7 @@ namespace BMPconvert
         BinaryWriter Writer;
         /// <summary>
         /// Data addresses start after the allocation table, so the first file lands at 2048 (or at
-        /// SDCardAllocSize for the large layout).
+        /// SDCardAllocSize for the large layout). SaveFile moves them when the table outgrows 2048.
         /// </summary>
         uint MemoryAddress = 2048;
         string WorkingPath = "";
@@ -103,6 +103,7 @@ namespace BMPconvert
         public bool SaveFile(string DestFileName)
         {
             bool ReturnValue = false;
+            BinaryReader BinaryReaderTemporaryFile = null;
 
             // The temporary files must be closed before they are measured and re-read below.
             Writer.Close();
@@ -144,7 +145,7 @@ namespace BMPconvert
                                 
 
                 //copy alloc table
-                BinaryReader BinaryReaderTemporaryFile = new BinaryReader(File.Open(WorkingPath + "Alloc.bin", FileMode.Open));
+                BinaryReaderTemporaryFile = new BinaryReader(File.Open(WorkingPath + "Alloc.bin", FileMode.Open));
 
                 fs = new FileStream(DestFileName, FileMode.Create);
                 Writer = new BinaryWriter(fs, Encoding.Default);
@@ -157,6 +158,14 @@ namespace BMPconvert
                     byte readbyte = BinaryReaderTemporaryFile.ReadByte();
                     Writer.Write( readbyte);
                     read_pos++;
+                    // AddFile counted the addresses from a 2048-byte table; each name's 0 is
+                    // followed by its start and end, moved by what the table grew.
+                    if (readbyte == 0)
+                    {
+                        Writer.Write(BinaryReaderTemporaryFile.ReadUInt32() + AllocSize - 2048);
+                        Writer.Write(BinaryReaderTemporaryFile.ReadUInt32() + AllocSize - 2048);
+                        read_pos += 8;
+                    }
                 }
                 BinaryReaderTemporaryFile.Close();
                 //copy the rest of the file from 0xFF
@@ -185,6 +194,9 @@ namespace BMPconvert
             }
             catch (System.Exception ex)
             {
+                if (BinaryReaderTemporaryFile != null)
+                    BinaryReaderTemporaryFile.Close();
+                Writer.Close();
                 MessageBox.Show(ex.Message);
             }
             return ReturnValue;
@@ -193,6 +205,7 @@ namespace BMPconvert
         public bool SaveFileLarge(string DestFileName)
         {
             bool ReturnValue = false;            
+            BinaryReader BinaryReaderTemporaryFile = null;
 
             Writer.Close();
             fs.Close();
@@ -215,7 +228,7 @@ namespace BMPconvert
 
 
                 //copy alloc table
-                BinaryReader BinaryReaderTemporaryFile = new BinaryReader(File.Open(WorkingPath + "Alloc.bin", FileMode.Open));
+                BinaryReaderTemporaryFile = new BinaryReader(File.Open(WorkingPath + "Alloc.bin", FileMode.Open));
 
                 fs = new FileStream(DestFileName, FileMode.Create);
                 Writer = new BinaryWriter(fs, Encoding.Default);
@@ -256,6 +269,9 @@ namespace BMPconvert
             }
             catch (System.Exception ex)
             {
+                if (BinaryReaderTemporaryFile != null)
+                    BinaryReaderTemporaryFile.Close();
+                Writer.Close();
                 MessageBox.Show(ex.Message);
             }
             return ReturnValue;

@@ -142,6 +142,16 @@ namespace BMPconvert
                 }
 
 
+                // Offsets are stored in 16 bits and widths in 8, so a font past either can't be
+                // made; it is logged and no file is left.
+                if (CurrentAddedBytesSinceV1 > ushort.MaxValue || bitmap.Width > byte.MaxValue)
+                {
+                    GlobalVar.Log.Append("ERROR! Font " + FileName + ".bin is too large: over 64 kB of glyph data or a glyph over 255 pixels wide.\r\n");
+                    bitmap.Dispose();
+                    writer.Close();
+                    File.Delete(FileName + ".bin");
+                    return;
+                }
                 offset1table.Append(CurrentAddedBytesSinceV1.ToString()).Append(",");
                 // The number of bytes this glyph takes is the width rounded up to whole bytes,
                 // times the height. For example, 10×16 gives 2×16 = 32. This must match the number
@@ -178,6 +188,7 @@ namespace BMPconvert
                     count2++;
                 }
                 widthtable.Append(bitmap.Width).Append(",");
+                bitmap.Dispose();
             }
             // Pads the index table so it always has exactly 128 entries, even when the set has no
             // ASCII characters.
@@ -187,8 +198,7 @@ namespace BMPconvert
                 offset2table.Append("0,");
             }
             // Each list ends with ", " or ",", so the last split piece is empty or whitespace. The
-            // empty catch drops that piece. A width above 255 would also fail to parse and be
-            // skipped without any notice.
+            // empty catch drops that piece; offsets and widths were kept within their types above.
             string[] Data = datatable.ToString().Split(',');
             foreach (string s in Data)
             {
@@ -277,11 +287,14 @@ namespace BMPconvert
         {
             // The graphics object is only used to measure text. The page-sized bitmap just
             // provides a device for the measurement.
-            PaintEventArgs e = new PaintEventArgs(Graphics.FromImage(new Bitmap(GlobalVar.PageWidth, GlobalVar.PageHeight)), new Rectangle()); //Paintevent for messuring string.
+            Bitmap page = new Bitmap(GlobalVar.PageWidth, GlobalVar.PageHeight);
+            PaintEventArgs e = new PaintEventArgs(Graphics.FromImage(page), new Rectangle()); //Paintevent for messuring string.
             e.Graphics.PageUnit = GraphicsUnit.Pixel;
             TextFormatFlags flags = System.Windows.Forms.TextFormatFlags.NoPadding; //No padding
             Size BigSize = new Size(int.MaxValue, int.MaxValue);
             Size size = TextRenderer.MeasureText(e.Graphics, c.ToString(), font, BigSize, flags);
+            e.Graphics.Dispose();
+            page.Dispose();
             // 50 extra pixels give room for glyphs that draw past the measured width. The blank
             // columns are cropped away below.
             Bitmap bmp = new Bitmap(size.Width + 50, size.Height);
@@ -291,6 +304,7 @@ namespace BMPconvert
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
             g.DrawString(c.ToString(), font, Brushes.Black, new Point(0, 0));
             g.Flush();
+            g.Dispose();
 
             int i = 0;
             int j = 0;
@@ -322,6 +336,7 @@ namespace BMPconvert
             // A glyph with no set pixels, such as a space, leaves first = width and last = 0. That
             // makes Width negative, and the loop below then widens it to the measured width.
             int Width = last - first + 1;
+            int InkWidth = Width;
             // Widens the ink box to at least the measured width, growing it to the left first
             // while possible and then to the right.
             while (Width < size.Width)//Valid for half pixel fonts(Letter "t", clips top left pixel)
@@ -337,14 +352,17 @@ namespace BMPconvert
                     Width++;
                 }
             }
-            // Growing on both sides in one pass can overshoot by one pixel. The width is capped
-            // back to the measured width, unless the measured width was zero.
-            if ((Width > size.Width) && (size.Width != 0))//Fixing grayscale problem caused by above code
+            // A widened box is capped back to the measured width, unless the measured width was
+            // zero. Ink wider than the measured width (italic or overhanging glyphs) is kept.
+            if ((Width > size.Width) && (size.Width != 0) && (InkWidth < size.Width))//Fixing grayscale problem caused by above code
             {
                 Width = size.Width;
             }
             Rectangle cloneRect = new Rectangle(first, 0, Width, size.Height);
-            bmp = bmp.Clone(cloneRect, bmp.PixelFormat);
+            using (Bitmap drawn = bmp)
+            {
+                bmp = drawn.Clone(cloneRect, drawn.PixelFormat);
+            }
 
             return bmp;
         }
@@ -355,10 +373,12 @@ namespace BMPconvert
         /// </summary>
         private static void Bin_to_cFile(string FileName, Font font)
         {
+            FileStream fs = null;
+            FileStream cfs = null;
             try
             {
                 FileInfo info = new FileInfo(FileName + ".bin");
-                FileStream fs = new FileStream(FileName + ".bin", FileMode.Open);
+                fs = new FileStream(FileName + ".bin", FileMode.Open);
                 BinaryReader reader = new BinaryReader(fs, Encoding.Default);
                 int IndexTableOffset = reader.ReadInt32();
                 int OffsetTableOffset = reader.ReadInt32();
@@ -391,13 +411,13 @@ namespace BMPconvert
                     UTF8Codes[i] = (ushort)(UTF8Bytes[2 * i] + 256 * UTF8Bytes[2 * i + 1]);
                 }
 
-                FileStream cfs = new FileStream(FileName + ".c", FileMode.Create);
+                cfs = new FileStream(FileName + ".c", FileMode.Create);
                 BinaryWriter writer = new BinaryWriter(cfs, Encoding.UTF8);
                 StringBuilder indextable = new StringBuilder("static const unsigned char index_table[] = {\r\n");
                 StringBuilder offsettable = new StringBuilder("static const unsigned short offset_table[] = {\r\n");
                 StringBuilder datatable = new StringBuilder("static const unsigned char data_table[] = {\r\n");
                 StringBuilder widthtable = new StringBuilder("static const unsigned char width_table[] = {\r\n");
-                StringBuilder utf8table = new StringBuilder("static const unsigned char UTF8_table[] = {\r\n");
+                StringBuilder utf8table = new StringBuilder("static const unsigned short UTF8_table[] = {\r\n");
 
                 foreach (byte b in IndexBytes)
                 {
@@ -441,7 +461,8 @@ namespace BMPconvert
 
                 StringBuilder structure = new StringBuilder("#include \"fonts.h\"\r\n\r\n");
                 structure.Append("const defFontStructureV2 s");
-                structure.Append(font.Name);
+                // A C name has no spaces: "Times New Roman" gives sTimesNewRoman9.
+                structure.Append(font.Name.Replace(" ", ""));
                 structure.Append(((int)font.SizeInPoints).ToString());
                 if (font.Bold)
                 {
@@ -462,6 +483,10 @@ namespace BMPconvert
             }
             catch (Exception ex)
             {
+                if (fs != null)
+                    fs.Close();
+                if (cfs != null)
+                    cfs.Close();
                 MessageBox.Show("Error! Failed to open file " + ex.Message);
             }
         }

@@ -52,16 +52,20 @@ namespace BMPconvert
         static public void ConvertHTMLToImage(string FileName)
         {
             object[] args;
+            System.IO.StreamReader source = null;
+            System.IO.StreamWriter destination = null;
 
             // Path including Filename
             try
             {
-
-                System.IO.StreamReader source
-                    = new System.IO.StreamReader(m_strWorkingPath + FileName, Encoding.Default);
+                // A source that declares UTF-8 is read as UTF-8, any other with the system ANSI code
+                // page; a byte order mark wins over both.
+                Encoding SourceEncoding = System.IO.File.ReadAllText(m_strWorkingPath + FileName, Encoding.Default).ToUpper().Contains("CHARSET=UTF-8") ? Encoding.UTF8 : Encoding.Default;
+                source
+                    = new System.IO.StreamReader(m_strWorkingPath + FileName, SourceEncoding);
                 // Output is always UTF-8, so a UTF-8 meta tag is inserted when the source declares
-                // none. The source is read with the system ANSI code page.
-                System.IO.StreamWriter destination
+                // none.
+                destination
                     = new System.IO.StreamWriter(
                     new System.IO.FileStream(GlobalVar.m_strExeFolder + "\\TemporaryFiles\\" + FileName, System.IO.FileMode.Create), Encoding.UTF8);
 
@@ -117,7 +121,14 @@ namespace BMPconvert
             }
             catch (Exception ex)
             {
+                // Without a complete copy there is nothing to load; the conversion stops here.
+                if (source != null)
+                    source.Close();
+                if (destination != null)
+                    destination.Close();
                 MessageBox.Show(ex.Message);
+                m_strMode = "Error";
+                return;
             }
             m_FileName = GlobalVar.m_strExeFolder + "\\TemporaryFiles\\" + FileName;
             

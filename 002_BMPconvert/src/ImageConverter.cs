@@ -32,6 +32,7 @@ namespace BMPconvert
                     Bitmap bm = (Bitmap)Image.FromFile(SourceFileName);
                     int Height = bm.Height;
                     int Width = bm.Width;
+                    bm.Dispose();
                     Bitmap resized = new Bitmap(10, 10);
                     return ConvertImage(SourceFileName, Verbose, Height, Width, false);
                 }
@@ -168,7 +169,8 @@ namespace BMPconvert
                     // does not overwrite its outputs.
                     if (Width != bm.Width || Height != bm.Height)
                     {
-                        bm = ResizeImage(bm,  Width, Height);
+                        using (Bitmap original = bm)
+                            bm = ResizeImage(original,  Width, Height);
                         ResizeSuffix = "_" + Width.ToString () + "x" + Height.ToString();
                     }
 
@@ -589,6 +591,9 @@ namespace BMPconvert
                     f.Dispose();
 
 
+                    // A bitmap shown in the picture box stays in use there.
+                    if (!Verbose)
+                        bm.Dispose();
                     bm = new Bitmap(10, 10);
 
                     long t2 = System.DateTime.Now.Ticks / 10000;

@@ -110,7 +110,9 @@ namespace BMPconvert
                                             // these come from the directory listing and get no
                                             // existence check.
                                             string[] tmp = tag["DalsavelHref"].Value.Split(new char[] { '.', '#', ':' });
-                                            foreach (string file in System.IO.Directory.GetFiles(Path, tmp[0] + "_*." + tmp[1]))
+                                            // An empty Path is the current directory, where the
+                                            // start page itself was read.
+                                            foreach (string file in System.IO.Directory.GetFiles(Path == "" ? "." : Path, tmp[0] + "_*." + tmp[1]))
                                             {
                                                 int dynloc = file.LastIndexOfAny(new char[] { '\\', '/' });
                                                 string newdynlink = file.Substring(dynloc + 1).ToUpper();
@@ -135,7 +137,7 @@ namespace BMPconvert
                                                 // above. The entry is added before the check, but
                                                 // the exception ends the whole search.
                                                 LinkList.Set("link" + (LinkList.Count + 1).ToString(), SplitHref[0].ToUpper());
-                                                if (System.IO.File.Exists(Path + "\\" + SplitHref[0]) == false)
+                                                if (System.IO.File.Exists(Path + SplitHref[0]) == false)
                                                 {
                                                     throw new Exception("Link Error: File " + SplitHref[0] + " not found!\r\n"
                                                         + "Linked from file " + FileName + ".\r\n");
@@ -166,7 +168,8 @@ namespace BMPconvert
             string[] ModbusSplit = Link.Split(new char[] { ':', '#' });
             int i;
             for (i = 0; i < ModbusSplit.Count(); i++) if (ModbusSplit[i].Equals("MODBUS")) break;
-            if (i < ModbusSplit.Count())
+            // A MODBUS with no number after it is not a link and is dropped.
+            if (i < ModbusSplit.Count() - 1)
             {
                 int l;
                 for (l = 0; l < ModbusLinkList.Count; l++) if (ModbusLinkList[l].Value.Equals(ModbusSplit[i + 1])) break;

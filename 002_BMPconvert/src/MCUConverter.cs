@@ -152,9 +152,7 @@ namespace BMPconvert
                 CFile.Append("M24_" + ListOfLinksDotHTM[i] + "_InitObjects();\r\n");
             CFile.Append("fsresult = f_mount(0, &myfs);\r\n");
             CFile.Append("fsresult = f_open(&myfile, \"index.bin\", FA_READ );\r\n");
-            // The stray semicolon after this if in the emitted C makes the following block run
-            // unconditionally.
-            CFile.Append("if (fsresult == FR_OK);\r\n");
+            CFile.Append("if (fsresult == FR_OK)\r\n");
             CFile.Append("{\r\n");
             CFile.Append("  fsresult = f_read(&myfile, (void *)DataBuffer, sizeof(DataBuffer), &BytesRead);\r\n");
             CFile.Append("  f_close(&myfile);\r\n");
@@ -321,6 +319,7 @@ namespace BMPconvert
 
                             // dummy initialize: avoids incorrect reporting of object size in MB loader window when last
                             // point in the file is bg image.
+                            bmp.Dispose();
                             bmp = new Bitmap(10, 10);
                         }
                         catch
@@ -640,6 +639,7 @@ namespace BMPconvert
                                     FilePath = str; //HTML file may define several different image sizes
                                 }
                                 bmp = (Bitmap)Image.FromFile(FilePath); //this is just to get width & height of the file
+                                bmp.Dispose();
                                 string[] tmp = InputObject["style"].Value.ToUpper().Split(new char[] { ';' });
 
                                 foreach (string str1 in tmp)
@@ -672,6 +672,7 @@ namespace BMPconvert
                                 try
                                 {
                                     bmp = (Bitmap)Image.FromFile(OriginalClickedFile); //this is just to get width & height of the file
+                                    bmp.Dispose();
                                     prevslash = OriginalClickedFile.LastIndexOf('/');
                                     prevdot = OriginalClickedFile.LastIndexOf('.');
                                     GenericName2 = OriginalClickedFile.Substring(prevslash + 1, prevdot - prevslash);
@@ -733,6 +734,7 @@ namespace BMPconvert
                         {
                             FilePath = InputObject["src"].Value;
                             bmp = (Bitmap)Image.FromFile(FilePath);
+                            bmp.Dispose();
                             h = 0;
                             w = 0;
                             {
@@ -764,6 +766,7 @@ namespace BMPconvert
                             try
                             {
                                 bmp = (Bitmap)Image.FromFile(OriginalClickedFile); //this is just to get width & height of the file
+                                bmp.Dispose();
                                 prevslash = OriginalClickedFile.LastIndexOf('/');
                                 prevdot = OriginalClickedFile.LastIndexOf('.');
                                 GenericName2 = OriginalClickedFile.Substring(prevslash + 1, prevdot - prevslash);
@@ -872,6 +875,7 @@ namespace BMPconvert
                                             GlobalVar.Log.Append("Invalid state text \"" + StringAndColor + "\"\r\n");
                                             continue;
                                         }
+                                        CFile_Variables.Append("{\"" + GLOBAL_BG_text + "\", " + text_color.ToString() + ", " + tombstone.ToString() + "},\r\n");
                                         SaveStruct.AddStateText(GLOBAL_BG_text, text_color, (Int32)tombstone);
                                     }
                                 }
@@ -879,13 +883,13 @@ namespace BMPconvert
                                 finally
                                 {
                                     // The empty terminator entry is always appended, even when
-                                    // reading the file fails, so the list stays closed in the page
-                                    // file.
+                                    // reading the file fails, so the list stays closed in both the
+                                    // C array and the page file.
+                                    CFile_Variables.Append("{\"\\0\", 0, 0},\r\n};\r\n");
                                     SaveStruct.AddStateText("", 0, 0);
                                 }
                                 SaveStruct.PointType = 2; //Text
-                                // Leaving the switch here skips the inline text-list loop, so no C
-                                // state array is closed for file-based texts.
+                                // Leaving the switch here skips the inline text-list loop.
                                 break;
                             }
 
@@ -1022,11 +1026,14 @@ namespace BMPconvert
                         BoldText2 = FontStyle.Bold;
                     }
                     System.Drawing.Font myfont = new Font("Tahoma", (float)(Convert.ToInt32(InputObject["DalsavelTextSize"].Value)), BoldText2, GraphicsUnit.Pixel);
-                    PaintEventArgs earg = new PaintEventArgs(Graphics.FromImage(new Bitmap(200, 60)), new Rectangle());
+                    Bitmap MeasureBitmap = new Bitmap(200, 60);
+                    PaintEventArgs earg = new PaintEventArgs(Graphics.FromImage(MeasureBitmap), new Rectangle());
                     earg.Graphics.PageUnit = GraphicsUnit.Pixel;
                     TextFormatFlags txtformatflag = TextFormatFlags.NoPadding;
                     Size txtsize = new Size(int.MaxValue, (int)(int.MaxValue));
                     Size textsize = TextRenderer.MeasureText(earg.Graphics, InputObject["TextText0"].Value, myfont, txtsize, txtformatflag);
+                    earg.Graphics.Dispose();
+                    MeasureBitmap.Dispose();
                     // Width 0 means "size to text". It is capped at 319 pixels, and the height is
                     // raised to the text height + 1, plus 5 more for a border.
                     if (ObjectWidth == 0)
@@ -1059,6 +1066,7 @@ namespace BMPconvert
                     SaveStruct.Font = (ushort)font;
                     // Bit 15 of the font field flags bold, and the low bits hold the point size.
                     if (BoldText1 == "b") SaveStruct.Font |= 32768;
+                    myfont.Dispose();
                 }
 
                 // Unless the panel is in RGB mode, Y is measured from the bottom. Example: with
@@ -1412,7 +1420,7 @@ namespace BMPconvert
                     // the controller) or MODBUSxx ids (the panel is master), not both. The first
                     // point seen fixes the mode in GlobalVar.OperatingMode, which CreateInitFile
                     // clears. A conflicting point returns at once, so no C or page-file record is
-                    // written for it.
+                    // written for it, and what it put in SaveStruct is cleared.
                     if (GlobalVar.OperatingMode == "")
                     {
                         GlobalVar.OperatingMode = "SLAVE";
@@ -1420,6 +1428,7 @@ namespace BMPconvert
                     else if (GlobalVar.OperatingMode == "MASTER")
                     {
                         MessageBox.Show("Cannot operate as modbus slave and master, use only POINTxx or MODBUSxx points in your project.");
+                        SaveStruct.ClearPoint();
                         return;
                     }
                     Int16 tmpObjNumber = 9999;
@@ -1547,6 +1556,7 @@ namespace BMPconvert
                     else if (GlobalVar.OperatingMode == "SLAVE")
                     {
                         MessageBox.Show("Cannot operate as modbus slave and master, use only POINTxx or MODBUSxx points in your project.");
+                        SaveStruct.ClearPoint();
                         return;
                     }
                     try

@@ -180,7 +180,7 @@ namespace BMPconvert
                 char tag = System.Char.ToUpper(GetCurrentChar());
 
                 // Only a letter, '!' or '/' after '<' starts a tag. Anything else, for example "<
-                // 5", is returned as a plain character.
+                // 5", is returned as a plain character: the '<' now, the next one on the next call.
                 if ((tag >= 'A' && tag <= 'Z') || tag == '!' || tag == '/')
                 {
                     ParseTag();
@@ -188,7 +188,7 @@ namespace BMPconvert
                 else
                 {
                     //Was not a HTML tag but regular string
-                    return (AdvanceCurrentChar());
+                    return ('<');
                 }
             }
             else

@@ -30,9 +30,9 @@ namespace BMPconvert
         public byte ValueType = 0;        
         private static int[] FixedValues = new int [0];
         private static byte FixedValueMode = 0;
-        private Int32 MinValue = -9999;
+        private Int32 MinValue = -999999999;
         public Int32 MidValue = -9999;
-        private Int32 MaxValue = -9999;
+        private Int32 MaxValue = 999999999;
         public Int32 HideValue = 0;
         public UInt16 HideMode = 0;
         public UInt16 Font = 0;
@@ -266,8 +266,8 @@ namespace BMPconvert
             ModbusReg = 9999;
             EnableCharSet = 0;
             ValueType = 0;
-            // The reset range differs from the field initializers (-9999 for both), so Min and Max
-            // are unequal again and SetMin/SetMax work.
+            // The same range as the field initializers, so Min and Max are unequal again and
+            // SetMin/SetMax work.
             MinValue = -999999999;
             MidValue = -9999;
             MaxValue = 999999999;
