@@ -146,18 +146,15 @@ namespace TalreVex
         public void JS_callback_SavePictureTranslations(String[] sTable)
         {
             String sCount = "0";
-            int i = 0;
             String sFolder;
             int nCount;
             String[] sResults;
             int j;
             String sContent;
-            String sFile;
 
             // The last LanguageCount=N entry wins.
             foreach (String sWord in sTable)
             {
-                i++;
                 String[] localIni = sWord.Split(new char[] { '=' });
                 if (localIni[0] == "LanguageCount")
                 {
@@ -217,8 +214,6 @@ namespace TalreVex
                 MessageBox.Show("Failed to save different Language pictures, message : " + e.Message);
             }
 
-
-
             MessageBox.Show("Translations are done!");
         }
         //***************************************************
@@ -250,12 +245,6 @@ namespace TalreVex
             // piece after the last one is skipped.
             String[] Src_Table = sFdata.Split(new char[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
 
-
-
-
-
-
-
             String sFilePath = Path.Combine(sDefaultFolder, "Translations.htm");
 
             // Keeps one backup, Translations_Back1.htm, overwritten on every save.
@@ -277,7 +266,6 @@ namespace TalreVex
                 foreach (String s in Src_Table)
                 {
                     String[] sNewTable = s.Split(new char[] { '#' });
-
 
                     String[] sText = sNewTable[1].Split(new char[] { '¤' });
 
@@ -334,13 +322,8 @@ namespace TalreVex
                 }
             }
 
-
-
             String sFilePath = Path.Combine(sDefaultFolder, "Translations.htm");
             
-            
-            
-
             if (File.Exists(sFilePath))
             {
                 bFileExists = true;
@@ -354,7 +337,7 @@ namespace TalreVex
                 using (StreamReader sr = new StreamReader(sFilePath, Encoding.UTF8))
                 {
                     int iStartIndex = 0;
-                    int iLenght = 0;
+                    int iLength = 0;
                     while ((sLine = sr.ReadLine()) != null)
                     {
                         // Tested before the ':var' branch because the L0 line also contains
@@ -363,32 +346,30 @@ namespace TalreVex
                         {
                             bNextLine = true;
                             iStartIndex = 0;
-                            iLenght = 0;
+                            iLength = 0;
                             sConnect = "";
-
 
                             // For L0:var TXT_Ok = "OK"; the name starts after "VAR " and ends one
                             // character before '=', giving TXT_Ok.
                             iStartIndex = sLine.ToUpper().IndexOf("VAR ") + "VAR ".Length;
-                            iLenght = sLine.ToUpper().IndexOf("=") - 1 - iStartIndex;
-                            sVariables = sLine.Substring(iStartIndex, iLenght);
+                            iLength = sLine.ToUpper().IndexOf("=") - 1 - iStartIndex;
+                            sVariables = sLine.Substring(iStartIndex, iLength);
 
                             sConnect += (sVariables + "#");
 
                             // The text is everything between the first and last double quote on
                             // the line.
                             iStartIndex = sLine.IndexOf('"') + 1;
-                            iLenght = sLine.LastIndexOf('"') - iStartIndex;
+                            iLength = sLine.LastIndexOf('"') - iStartIndex;
 
-
-                            sValues = sLine.Substring(iStartIndex, iLenght);
+                            sValues = sLine.Substring(iStartIndex, iLength);
                             sConnect += sValues;
                         }
                         else if (sLine.ToLower().Contains(":var"))
                         {
                             iStartIndex = sLine.IndexOf('"') + 1;
-                            iLenght = sLine.LastIndexOf('"') - iStartIndex;
-                            sValues = sLine.Substring(iStartIndex, iLenght);
+                            iLength = sLine.LastIndexOf('"') - iStartIndex;
+                            sValues = sLine.Substring(iStartIndex, iLength);
                             sConnect += ("¤" + sValues);
                         }
                         else if (String.IsNullOrEmpty(sLine))
@@ -454,63 +435,63 @@ namespace TalreVex
                         
                     }
                 }
-            using (StreamReader sr = new StreamReader(sFname))
-            {
-                while ((temp = sr.ReadLine()) != null)
+                using (StreamReader sr = new StreamReader(sFname))
                 {
-                    sTable = temp.Split(new char[] { '=' });
-                    if (sTable[0] == "Language")
+                    while ((temp = sr.ReadLine()) != null)
                     {
-                        m_sLanguage = sTable[1];
-                    }
-                    if (sTable[0] == "DefaultFolder")
-                    {
-                        m_sDefaultFolder = sTable[1];
-                    }
-                    if (sTable[0] == "DefaultFile")
-                    {
-                        m_sDefaultFile = sTable[1];
-                    }
-                    if (sTable[0] == "SymbolFolder")
-                    {
-                        bSymbolFolder = true;
-                        m_sSymbolFolder = sTable[1];
-                    }
-                    if (sTable[0] == "SymbolGroup")
-                    {
-                        sGroup[nCount++] = sTable[1];
-                        if (nCount == nMaxLim)
+                        sTable = temp.Split(new char[] { '=' });
+                        if (sTable[0] == "Language")
                         {
-                            break;
+                            m_sLanguage = sTable[1];
                         }
-                    }
-                    if ( sTable[0] == "UseSaveCommand" )
-                    {
-                        // Only true or false, in any case, turn the option on or off; any other
-                        // value leaves it off, and the rest of the file is still read.
-                        bool bLocal;
-                        bool.TryParse(sTable[1].ToLower(), out bLocal);
-                        m_bUseSaveCommand = bLocal;
-                    }
-                    if (sTable[0] == "AutoOpenDalsavelIndex")
-                    {
-                        bool bLocal;
-                        bool.TryParse(sTable[1].ToLower(), out bLocal);
-                        m_bAutoOpenDalsavelIndex = bLocal;
-                    }
-                    if (sTable[0] == "ManufacturerName")
-                    {
-                        m_sManufacturerName = sTable[1];
+                        if (sTable[0] == "DefaultFolder")
+                        {
+                            m_sDefaultFolder = sTable[1];
+                        }
+                        if (sTable[0] == "DefaultFile")
+                        {
+                            m_sDefaultFile = sTable[1];
+                        }
+                        if (sTable[0] == "SymbolFolder")
+                        {
+                            bSymbolFolder = true;
+                            m_sSymbolFolder = sTable[1];
+                        }
+                        if (sTable[0] == "SymbolGroup")
+                        {
+                            sGroup[nCount++] = sTable[1];
+                            if (nCount == nMaxLim)
+                            {
+                                break;
+                            }
+                        }
+                        if ( sTable[0] == "UseSaveCommand" )
+                        {
+                            // Only true or false, in any case, turn the option on or off; any other
+                            // value leaves it off, and the rest of the file is still read.
+                            bool bLocal;
+                            bool.TryParse(sTable[1].ToLower(), out bLocal);
+                            m_bUseSaveCommand = bLocal;
+                        }
+                        if (sTable[0] == "AutoOpenDalsavelIndex")
+                        {
+                            bool bLocal;
+                            bool.TryParse(sTable[1].ToLower(), out bLocal);
+                            m_bAutoOpenDalsavelIndex = bLocal;
+                        }
+                        if (sTable[0] == "ManufacturerName")
+                        {
+                            m_sManufacturerName = sTable[1];
+                        }
+
                     }
 
+                    this.Text = m_sManufacturerName  + " Graphics editor " + m_sVersion + " -- " + m_sReleaseDate;
+                    for (int i = 0; i < nCount; i++)
+                    {
+                        InvokeScript("ext_SetSymbolGroup", new object[] { i, sGroup[i] });
+                    }
                 }
-
-                this.Text = m_sManufacturerName  + " Graphics editor " + m_sVersion + " -- " + m_sReleaseDate;
-                for (int i = 0; i < nCount; i++)
-                {
-                    InvokeScript("ext_SetSymbolGroup", new object[] { i, sGroup[i] });
-                }
-            }
             }
             catch (Exception e)
             {
@@ -549,7 +530,6 @@ namespace TalreVex
             op.Filter = m_sManufacturerName + " graphics|*.htm";
             op.Title = "Open graphics file";
 
-
             if (op.ShowDialog() == DialogResult.OK)
             {
                 FileInfo inf = new FileInfo(op.FileName);
@@ -578,7 +558,6 @@ namespace TalreVex
             op.Filter = "Backgroung pictures|*.gif;*.jpg;*.png";
             op.Title = "Open backgroung picture file (must be in same folder with .htm file)";
 
-
             if (op.ShowDialog() == DialogResult.OK)
             {
                 InvokeScript("ext_SetBackgroundPicture", new string[1] { op.FileName });
@@ -600,7 +579,6 @@ namespace TalreVex
             op.FileName = m_sCurrentFileName;
             op.Filter = "CSS files|*.css";
             op.Title = "Open CSS file";
-
 
             if (op.ShowDialog() == DialogResult.OK)
             {
@@ -646,8 +624,6 @@ namespace TalreVex
                 op.Title = "Open htm file";
             }
 
-
-
             if (op.ShowDialog() == DialogResult.OK)
             {
                 InvokeScript("ext_SelectLinkFile", new[] { op.FileName });
@@ -661,10 +637,8 @@ namespace TalreVex
             // then "done".
             InvokeScript("ext_SetSymbolFileList", new object[1] { "empty" });
 
-
             DirectoryInfo d = new DirectoryInfo(sTable[1]);
 
-            
             String[] Extensions = sTable[2].Split(new char[] { ';' });
 
             FileInfo[] Files = d.GetFiles();
@@ -682,8 +656,6 @@ namespace TalreVex
                 }
             }
 
-
-
             InvokeScript("ext_SetSymbolFileList", new object[1] { "done" });
         }
         //***************************************************
@@ -698,7 +670,6 @@ namespace TalreVex
             String sData = null;
             String sSaveFileName = null;
 
-
             m_sCurrentFolder = sTable[1];
             m_sCurrentFileName = sTable[2];
             bool bNonUnicode = (sTable[3] == "coding=0");
@@ -708,7 +679,6 @@ namespace TalreVex
             op.FileName = m_sCurrentFileName;
             op.Filter = m_sManufacturerName + " graphics|*.htm";
             op.Title = "Save graphics file as";
-
 
             // Page data is fetched only after OK; Cancel writes nothing and leaves the page as it
             // was.
