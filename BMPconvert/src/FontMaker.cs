@@ -22,13 +22,13 @@ namespace BMPconvert
 
         //Font character order
         //FONTCHARS { chars in order } ENDFONTCHARS
-        private static void GenerateData(string ChracterString,Font font)
+        private static void GenerateData(string CharacterString,Font font)
         {
             // Line breaks in the set are not glyphs, so they are removed before sorting and
             // de-duplicating.
-            ChracterString = ChracterString.Replace("\r", "");
-            ChracterString = ChracterString.Replace("\n", "");
-            char[] Characters = ChracterString.ToCharArray();
+            CharacterString = CharacterString.Replace("\r", "");
+            CharacterString = CharacterString.Replace("\n", "");
+            char[] Characters = CharacterString.ToCharArray();
             // After sorting, each code point is at its place in ascending order, so a character's
             // index in the data table is its rank in the sorted set.
             Array.Sort(Characters);
@@ -66,19 +66,19 @@ namespace BMPconvert
 
             // Running byte offset of each glyph inside the data table. It becomes that glyph's
             // entry in the offset table, which is written as ushort, so it must stay below 65536.
-            int CurrentAddedBytesSinceV1 = 0;
-            int offset2 = 0;
-            int offset3 = 0;
-            int offset4 = 0;
+            int GlyphOffset = 0;
+            int DataTableLength = 0;
+            int OffsetTableLength = 0;
+            int IndexTableLength = 0;
             StringBuilder datatable = new StringBuilder();
-            StringBuilder offset1table = new StringBuilder();
-            StringBuilder offset2table = new StringBuilder();
+            StringBuilder offsettable = new StringBuilder();
+            StringBuilder indextable = new StringBuilder();
             StringBuilder widthtable = new StringBuilder();
-            StringBuilder widthtable2 = new StringBuilder();
-            int LengthofBytewriteData = 0;
+            StringBuilder utf8table = new StringBuilder();
+            int WidthTableLength = 0;
             int BigTablesIndex = -1;
-            ushort count1 = 0;
-            ushort count2 = 0;
+            ushort ASCIICount = 0;
+            ushort UTF8TableLength = 0;
             ushort Height = 0;
             // Each glyph is stored row by row. Each row is packed least significant bit first into
             // whole bytes, and the last byte of a row is padded with zeros.
@@ -87,7 +87,6 @@ namespace BMPconvert
                 Bitmap bitmap = getCharacterBmp(c, font);
                 Height = (ushort)bitmap.Height;
                 int j = 0;
-                int BitCount = 0;
                 while (j < bitmap.Height)
                 {
                     byte BitData = 0x00;
@@ -114,11 +113,6 @@ namespace BMPconvert
                             {
                                 BitOffset = 0x01;
                             }
-                            BitCount++;
-                            if (BitCount == 8)
-                            {
-                                BitCount = 0;
-                            }
                             BitData = 0x00;
                         }
                         i++;
@@ -131,20 +125,14 @@ namespace BMPconvert
                         if (BitOffset == 0x00)
                         {
                             datatable.Append(BitData.ToString()).Append(", ");
-                            BitCount++;
-                            if (BitCount == 8)
-                            {
-                                BitCount = 0;
-                            }
                         }
                     }
                     j++;
                 }
 
-
                 // Offsets are stored in 16 bits and widths in 8, so a font past either can't be
                 // made; it is logged and no file is left.
-                if (CurrentAddedBytesSinceV1 > ushort.MaxValue || bitmap.Width > byte.MaxValue)
+                if (GlyphOffset > ushort.MaxValue || bitmap.Width > byte.MaxValue)
                 {
                     GlobalVar.Log.Append("ERROR! Font " + FileName + ".bin is too large: over 64 kB of glyph data or a glyph over 255 pixels wide.\r\n");
                     bitmap.Dispose();
@@ -152,7 +140,7 @@ namespace BMPconvert
                     File.Delete(FileName + ".bin");
                     return;
                 }
-                offset1table.Append(CurrentAddedBytesSinceV1.ToString()).Append(",");
+                offsettable.Append(GlyphOffset.ToString()).Append(",");
                 // The number of bytes this glyph takes is the width rounded up to whole bytes,
                 // times the height. For example, 10×16 gives 2×16 = 32. This must match the number
                 // of bytes the packing loop emitted.
@@ -162,30 +150,30 @@ namespace BMPconvert
                     SingleCharbytesWritten++;
                 }
                 SingleCharbytesWritten*=bitmap.Height;
-                CurrentAddedBytesSinceV1 += SingleCharbytesWritten;
+                GlyphOffset += SingleCharbytesWritten;
 
-                int tmpint = c;
+                int Code = c;
                 // The index table has one byte per code from 0 to 127 and holds the glyph's sorted
                 // index. Codes not in the set get 0, which can't be told apart from the first
                 // glyph.
-                if (tmpint < 128)
+                if (Code < 128)
                 {
-                    while (tmpint > BigTablesIndex + 1)
+                    while (Code > BigTablesIndex + 1)
                     {
                         BigTablesIndex++;
-                        offset2table.Append("0,");
+                        indextable.Append("0,");
                     }
-                    BigTablesIndex = tmpint;
-                    offset2table.Append(count1.ToString()).Append(",");
-                    count1++;
+                    BigTablesIndex = Code;
+                    indextable.Append(ASCIICount.ToString()).Append(",");
+                    ASCIICount++;
                 }
                 else
                 {
                     // Characters with codes of 128 or above have no slot in the index table. Their
                     // codes are listed in order in a second table, after the widths, and the
                     // device looks them up by position.
-                    widthtable2.Append(tmpint.ToString()).Append(",");//Store code of extended characters
-                    count2++;
+                    utf8table.Append(Code.ToString()).Append(",");//Store code of extended characters
+                    UTF8TableLength++;
                 }
                 widthtable.Append(bitmap.Width).Append(",");
                 bitmap.Dispose();
@@ -195,7 +183,7 @@ namespace BMPconvert
             while (BigTablesIndex < 127)
             {
                 BigTablesIndex++;
-                offset2table.Append("0,");
+                indextable.Append("0,");
             }
             // Each list ends with ", " or ",", so the last split piece is empty or whitespace. The
             // empty catch drops that piece; offsets and widths were kept within their types above.
@@ -205,31 +193,31 @@ namespace BMPconvert
                 try
                 {
                     writer.Write(byte.Parse(s));
-                    offset2++;
+                    DataTableLength++;
                 }
                 catch
                 {
                 }
             }
-            string[] Offset1 = offset1table.ToString().Split(',');
-            foreach (string s in Offset1)
+            string[] Offsets = offsettable.ToString().Split(',');
+            foreach (string s in Offsets)
             {
                 try
                 {
                     writer.Write(ushort.Parse(s));
-                    offset3+=2;
+                    OffsetTableLength+=2;
                 }
                 catch
                 {
                 }
             }
-            string[] Offset2 = offset2table.ToString().Split(',');
-            foreach (string s in Offset2)
+            string[] Indexes = indextable.ToString().Split(',');
+            foreach (string s in Indexes)
             {
                 try
                 {
                     writer.Write(byte.Parse(s));
-                    offset4++;
+                    IndexTableLength++;
                 }
                 catch
                 {
@@ -241,14 +229,14 @@ namespace BMPconvert
                 try
                 {
                     writer.Write(byte.Parse(s));
-                    LengthofBytewriteData++;
+                    WidthTableLength++;
                 }
                 catch
                 {
                 }
             }
-            string[] Widths2 = widthtable2.ToString().Split(',');
-            foreach (string s in Widths2)
+            string[] UTF8Codes = utf8table.ToString().Split(',');
+            foreach (string s in UTF8Codes)
             {
                 try
                 {
@@ -263,18 +251,18 @@ namespace BMPconvert
             // Order of the header fields: index table, offset table, data, widths, height, width,
             // version, extended table, and the two counts. Bin_to_cFile reads them back in this
             // same order.
-            writer.Write(AddedBytesSinceV1 + offset2 + offset3); //indextableoffset
-            writer.Write(AddedBytesSinceV1 + offset2);            //Offset offsettable   Variable width fonts only.offset table must be 0 for mono spaced fonts
+            writer.Write(AddedBytesSinceV1 + DataTableLength + OffsetTableLength); //indextableoffset
+            writer.Write(AddedBytesSinceV1 + DataTableLength);            //Offset offsettable   Variable width fonts only.offset table must be 0 for mono spaced fonts
             writer.Write(AddedBytesSinceV1);            //Dataoffset
-            writer.Write(AddedBytesSinceV1 + offset2 + offset3 + offset4); //widthtable offset in data file
+            writer.Write(AddedBytesSinceV1 + DataTableLength + OffsetTableLength + IndexTableLength); //widthtable offset in data file
             writer.Write(Height);                       //height
             // A width of zero marks a variable-width font. Each glyph's width comes from the width
             // table.
             writer.Write((ushort)0);                    //width -1 for variable width fonts
             writer.Write((uint)2);                      //structure version
-            writer.Write(AddedBytesSinceV1 + offset2 + offset3 + offset4 + LengthofBytewriteData);//Address of second width table
-            writer.Write((ushort)count1);               //0-127 space
-            writer.Write((ushort)count2);                //128-255 space
+            writer.Write(AddedBytesSinceV1 + DataTableLength + OffsetTableLength + IndexTableLength + WidthTableLength);//Address of second width table
+            writer.Write(ASCIICount);               //0-127 space
+            writer.Write(UTF8TableLength);                //128-255 space
             writer.Close();
             fs.Close();
             if (GlobalVar.ManufacturerMode)
@@ -496,13 +484,13 @@ namespace BMPconvert
             // The built-in default set. It is used only if CharacterSet.txt cannot be read.
             string ASCIISet = " !\"#$%'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~äöåÄÖÅ°€";
 
-            string ChracterSet = ASCIISet;
+            string CharacterSet = ASCIISet;
             try
             {
                 // Any failure to read the file falls through to the empty catch. The set then
                 // stays at the default, or keeps whatever lines were read before the error.
                 StreamReader srReader = new StreamReader(GlobalVar.m_strProjectFolder + "CharacterSet.txt", Encoding.UTF8);
-                ChracterSet = "";
+                CharacterSet = "";
                 string sLine = "";
                 while (!srReader.EndOfStream)
                 {
@@ -510,15 +498,15 @@ namespace BMPconvert
                     sLine = srReader.ReadLine();
                     if (!sLine.StartsWith("::"))
                     {
-                        ChracterSet += sLine;
+                        CharacterSet += sLine;
                     }
                     
                 }
                 srReader.Close();
                 srReader.Dispose();
 
-                ChracterSet = ChracterSet.Replace("\r", "");
-                ChracterSet = ChracterSet.Replace("\n", "");
+                CharacterSet = CharacterSet.Replace("\r", "");
+                CharacterSet = CharacterSet.Replace("\n", "");
             }
             catch { }
             // At size 12, no file is generated when every character is in the default set. For
@@ -526,7 +514,7 @@ namespace BMPconvert
             if (font.Size == 12)
             {
                 bool ContainsNoUTF = true;
-                foreach (char c in ChracterSet.ToCharArray())
+                foreach (char c in CharacterSet.ToCharArray())
                 {
                     if (!ASCIISet.Contains(c))
                     {
@@ -537,12 +525,12 @@ namespace BMPconvert
 
                 if (!ContainsNoUTF)
                 {
-                    GenerateData(ChracterSet, font);
+                    GenerateData(CharacterSet, font);
                 }
             }
             else
             {
-               GenerateData(ChracterSet, font);
+               GenerateData(CharacterSet, font);
             }
 
             return true;
