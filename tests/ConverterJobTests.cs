@@ -173,7 +173,7 @@ namespace Tests
             AttributeList links = new AttributeList();
             links.Set("link1", "page1.htm");
             string list = Path.Combine(exe, "TemporaryFiles/M24_page1.txt");
-            // As HTMLtoImage.GenerateObjextTXT writes it: the body, a text, a bar and a button.
+            // As HTMLtoImage.GenerateObjectTXT writes it: the body, a text, a bar and a button.
             File.WriteAllText(list,
                 "<BGCOLOR bgColor=#ffffff>0\r\n" +
                 "<OBJECT style=\"LEFT: 10px; TOP: 20px; WIDTH: 100px; HEIGHT: 30px\" DalsavelType=\"DalsavelText\" DalsavelManualEnabled=\"0\" DalsavelPntId=\"POINT1\" DalsavelHideObject=\"0\" DalsavelHideValue=\"0\" DalsavelFrontColor=\"#000000\" DalsavelBgColor=\"\" DalsavelHref=\"\" DalsavelTextShowValue=\"1\" DalsavelBold=\"0\" DalsavelTextSize=\"12\" DalsavelTextBorder=\"0\" TextText0=\"21.5 °C\" TextColor0=\"#000000\" TextValue0=\"\">1\r\n" +

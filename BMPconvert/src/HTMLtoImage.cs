@@ -6,8 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-
-
 namespace BMPconvert
 {
     /// <summary>
@@ -283,22 +281,22 @@ namespace BMPconvert
                     // returns.
                     m_strMode = "Start";
 
-                    string PNGPath="";
                     string ReducedHTMPath="";
+                    string ObjectTXTPath="";
 
                     if (GlobalVar.ManufacturerMode)
                         Convert(1);
 
                     int Index = m_FileName.LastIndexOf('\\');
                     // Both paths start from the same string, so one extension index serves both:
-                    // "page1.htm" gives "M24_page1.htm" in PNGPath and "M24_page1.txt" in
-                    // ReducedHTMPath.
-                    PNGPath = ReducedHTMPath = GlobalVar.m_strExeFolder + "\\TemporaryFiles\\M24_" + m_FileName.Substring(Index + 1);
-                    int ext = PNGPath.LastIndexOf('.');
-                    PNGPath = PNGPath.Substring(0, ext) + ".htm";
-                    ReducedHTMPath = ReducedHTMPath.Substring(0, ext) + ".txt";
-                    GenerateReducedHTML(PNGPath);
-                    GenerateObjextTXT(ReducedHTMPath);
+                    // "page1.htm" gives "M24_page1.htm" in ReducedHTMPath and "M24_page1.txt" in
+                    // ObjectTXTPath.
+                    ReducedHTMPath = ObjectTXTPath = GlobalVar.m_strExeFolder + "\\TemporaryFiles\\M24_" + m_FileName.Substring(Index + 1);
+                    int ext = ReducedHTMPath.LastIndexOf('.');
+                    ReducedHTMPath = ReducedHTMPath.Substring(0, ext) + ".htm";
+                    ObjectTXTPath = ObjectTXTPath.Substring(0, ext) + ".txt";
+                    GenerateReducedHTML(ReducedHTMPath);
+                    GenerateObjectTXT(ObjectTXTPath);
 
                 }
             }
@@ -342,7 +340,7 @@ namespace BMPconvert
         /// Writes one line per top-level element. Background entries end in 0, and each numbered
         /// object ends in a number counted from 1 in document order.
         /// </summary>
-        static private void GenerateObjextTXT(string DestFileName)
+        static private void GenerateObjectTXT(string DestFileName)
         {
             string HTMLCode = Program.MainForm.webBrowser2.Document.InvokeScript("GetDocumentBody").ToString();
             string opstring;
@@ -353,13 +351,13 @@ namespace BMPconvert
             int Layer = 0; // counts layers in DIV elements (inner DIV clauses)
             int IndexNr = 1;
 
-            bool PageIsRow = true;
+            bool NoPageSizedElement = true;
             // Looks for an element sized exactly to the page in either attribute order, e.g.
             // "WIDTH: 800px; HEIGHT: 480px;" for an 800 by 480 page. When one is found, the
             // BGIMAGE line is left out.
             if (HTMLCode.Contains("WIDTH: " + GlobalVar.PageWidth.ToString() + "px; HEIGHT: " + GlobalVar.PageHeight.ToString() + "px;")
                 || HTMLCode.Contains("HEIGHT: " + GlobalVar.PageHeight.ToString() + "px; WIDTH: " + GlobalVar.PageWidth.ToString() + "px;"))
-                PageIsRow = false;
+                NoPageSizedElement = false;
 
             while (HTMLCode.Length > 0)
             {
@@ -493,7 +491,7 @@ namespace BMPconvert
                 // The drawing rectangle and the closing BODY tag are never written.
                 if (!firstLine.Contains("id=DrawingRect") && !firstLine.Contains("</BODY>"))
                 {
-                    if (!firstLine.Contains("<BGIMAGE") || PageIsRow)
+                    if (!firstLine.Contains("<BGIMAGE") || NoPageSizedElement)
                         dest.WriteLine(firstLine);
                 }
             }
@@ -654,7 +652,7 @@ namespace BMPconvert
 
             if (hBitmap != IntPtr.Zero)
             {
-                IntPtr hOld = (IntPtr)PlatformInvokeGDI32.SelectObject(hMemDC, hBitmap);
+                IntPtr hOld = PlatformInvokeGDI32.SelectObject(hMemDC, hBitmap);
                 PlatformInvokeGDI32.BitBlt(hMemDC, 0, 0, size.cx, size.cy, hDC, x, y, PlatformInvokeGDI32.SRCCOPY);
                 // The old bitmap is selected back before the DC is deleted, so the captured bitmap
                 // is no longer selected into a DC when FromHbitmap reads it.
