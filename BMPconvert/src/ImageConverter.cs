@@ -23,7 +23,7 @@ namespace BMPconvert
             /// Converts at the image's own size without short naming. Errors show a message and
             /// return a placeholder name.
             /// </summary>
-            public string ConvertImage(string SourceFileName, bool Verbose  )
+            public string ConvertImage(string SourceFileName, bool Verbose)
             {
 
                 try
@@ -33,7 +33,6 @@ namespace BMPconvert
                     int Height = bm.Height;
                     int Width = bm.Width;
                     bm.Dispose();
-                    Bitmap resized = new Bitmap(10, 10);
                     return ConvertImage(SourceFileName, Verbose, Height, Width, false);
                 }
                 catch (Exception ex)
@@ -44,10 +43,9 @@ namespace BMPconvert
             }
             public class filedata
             {
-                public string  SourceFileName;
+                public string SourceFileName;
                 public int Height;
                 public int Width;
-
 
                 /// <summary>
                 /// Matches on path, height and width. Contains and IndexOf rely on this, since
@@ -56,7 +54,6 @@ namespace BMPconvert
                 public override bool Equals(object obj)
                 {
                     filedata fdat = obj as filedata;
-
 
                     return fdat.SourceFileName == this.SourceFileName && fdat.Height == this.Height && fdat.Width == this.Width;
                 }
@@ -67,19 +64,13 @@ namespace BMPconvert
 
             }
 
-  
             List<filedata> ConvertedFiles = new List<filedata>();
             List<string> NamesForConvertedFiles = new List<string>();
-
-
-
-
 
             public Bitmap ResizeImage(System.Drawing.Image image, int width, int height)
             {
                 var destImage = new Bitmap(width, height);
 
-             
                     using (var graphics = Graphics.FromImage(destImage))
                     {
                         graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -90,8 +81,6 @@ namespace BMPconvert
                     
                     }
 
-          
-
                 return destImage;
             }
 
@@ -100,10 +89,9 @@ namespace BMPconvert
             /// returns the .bin name. A file with the same path and size that was already converted
             /// returns its stored name without being reconverted.
             /// </summary>
-            public string ConvertImage(string SourceFileName, bool Verbose,int Height, int Width, bool MakeShortNameForInternalMemory   )
+            public string ConvertImage(string SourceFileName, bool Verbose,int Height, int Width, bool MakeShortNameForInternalMemory)
             {
                 long t1 = System.DateTime.Now.Ticks / 10000;
-
 
                 // When the accumulated conversion time is zero, both lists are reset together.
                 // They must stay index-aligned, because a name is looked up by the index of its
@@ -117,9 +105,8 @@ namespace BMPconvert
                 fdat.SourceFileName = SourceFileName;
                 fdat.Height = Height;
                 fdat.Width = Width;
-                if(ConvertedFiles.Contains (fdat ))
+                if(ConvertedFiles.Contains(fdat))
                 {
-
 
                     return (NamesForConvertedFiles[ConvertedFiles.IndexOf(fdat)]);
                 }
@@ -128,20 +115,11 @@ namespace BMPconvert
 
                 {
 
-
-                  
-
                     uint Colors = 0;
 
+                    string HeaderFileName = "";
 
-
-                    string ExtensionName = "";
-
-                    string NamePlain;
-                    NamePlain = SourceFileName;
-
-
-
+                    string NamePlain = SourceFileName;
 
                     if (NamePlain.Contains('\\'))
                         NamePlain = NamePlain.Substring(NamePlain.LastIndexOf('\\') + 1, NamePlain.Length - NamePlain.LastIndexOf('\\') - 1);
@@ -149,20 +127,12 @@ namespace BMPconvert
                     if (NamePlain.Contains('/'))
                         NamePlain = NamePlain.Substring(NamePlain.LastIndexOf('/') + 1, NamePlain.Length - NamePlain.LastIndexOf('/') - 1);
 
-
-
-
-
-
-
-
                     Bitmap bm = (Bitmap)Image.FromFile(SourceFileName);
-
 
                     // The same flip must apply to every pixel loop below, so it is done once on
                     // the bitmap.
-                    if  (GlobalVar.RGBmode)
-                        bm.RotateFlip(RotateFlipType .Rotate180FlipX );
+                    if (GlobalVar.RGBmode)
+                        bm.RotateFlip(RotateFlipType.Rotate180FlipX);
 
                     string ResizeSuffix = "";
                     // A resize adds a _WxH suffix, so the same source converted at several sizes
@@ -170,21 +140,17 @@ namespace BMPconvert
                     if (Width != bm.Width || Height != bm.Height)
                     {
                         using (Bitmap original = bm)
-                            bm = ResizeImage(original,  Width, Height);
-                        ResizeSuffix = "_" + Width.ToString () + "x" + Height.ToString();
+                            bm = ResizeImage(original, Width, Height);
+                        ResizeSuffix = "_" + Width.ToString() + "x" + Height.ToString();
                     }
 
                     if (Verbose)
                         Program.MainForm.pictureBox1.Image = bm;
 
-
-                 
                     // The name is cut at the last '.', so a source name without an extension
                     // throws and ends in the error path.
-                    ExtensionName = GlobalVar.m_strExeFolder + "\\TemporaryFiles\\Images\\" + NamePlain.Substring(0, NamePlain.LastIndexOf('.')) + ResizeSuffix + ".h";
+                    HeaderFileName = GlobalVar.m_strExeFolder + "\\TemporaryFiles\\Images\\" + NamePlain.Substring(0, NamePlain.LastIndexOf('.')) + ResizeSuffix + ".h";
                 
-
-
                     if (!Directory.Exists(GlobalVar.m_strExeFolder + "\\TemporaryFiles\\Images\\"))
                         Directory.CreateDirectory(GlobalVar.m_strExeFolder + "\\TemporaryFiles\\Images\\");
                     if (!Directory.Exists(GlobalVar.m_strExeFolder + "\\UserFiles\\BinImages\\"))
@@ -202,42 +168,32 @@ namespace BMPconvert
                         }
                     }
 
-
-
                     Colors = (uint)Palette.Count;
 
-                    
-
-                    if (Verbose  )
+                    if (Verbose)
                         GlobalVar.Log.Append(fdat.SourceFileName + " has " + Colors.ToString() + " Colors.\r\n\r\n");
 
+                    int PackedSize = 0;
 
-                    int  PackedSize = 0;
-
-                    
                     // The sizes in bytes include a 2-byte header word. For example, a 10x10 image
                     // with 12 colours gives 202 unindexed, 126 with 8-bit indexes, and 2+24+50+2 =
                     // 78 with 4-bit indexes.
                     int UnIndexedSize_unpacked = 2 + 2 * bm.Width * bm.Height;
                     int Indexed8Size_unpacked = 2 + 2 * (int)Colors + bm.Width * bm.Height;
                   
-                    int Indexed4Size_unpacked = 2 + 2 * (int)Colors + bm.Width * bm.Height / 2 + 2  ;
+                    int Indexed4Size_unpacked = 2 + 2 * (int)Colors + bm.Width * bm.Height / 2 + 2;
 
-       
-
-                    StreamWriter sw = new StreamWriter(ExtensionName);
+                    StreamWriter sw = new StreamWriter(HeaderFileName);
 
                     string data;
                     int smallest_size = 999999999;
 
-           
-
                     StringBuilder Data = new StringBuilder();
                     // An index has to fit in the 8-bit NN field of the header, so images above 255
                     // colours are only written as raw 16-bit pixels under a 0x0000 header.
-                    if(Colors  >255)
+                    if(Colors > 255)
                     {
-                        if (!Form1.SDCardMode && !GlobalVar.NoWarnMode )
+                        if (!Form1.SDCardMode && !GlobalVar.NoWarnMode)
                         {
                             Form2 WarningForm = new Form2();
                             WarningForm.Show(fdat.SourceFileName + " has over 255 colors! This will take " + UnIndexedSize_unpacked.ToString() + " bytes of flash!", fdat.SourceFileName); 
@@ -245,7 +201,7 @@ namespace BMPconvert
                                 GlobalVar.NoWarnMode = true;
                         }
 
-                        if (Verbose  )
+                        if (Verbose)
                             GlobalVar.Log.Append("Images having over 255 colors will not be packed. Image takes " + UnIndexedSize_unpacked.ToString() + "bytes.\r\n");
                         Data.AppendLine("/* Mode: unindexed, unpacked */\r\n0x0000,\r\n\r\n/* Image Data */");
 
@@ -275,22 +231,15 @@ namespace BMPconvert
 
                         // output the palette
 
-
-                        foreach (uint u in  Palette  )
+                        foreach (uint u in Palette)
                         {
                             Data.Append("0x" +string.Format("{0:X4}", u) + ", ");
                         }
-
-
 
                         Data.AppendLine();
 
                         Data.Append("0x");
                         
-
-                        ushort WorkingPixel = 0;
-
-     
                         for (int y = bm.Height - 1; y >= 0; y--)
                         {
                             for (int x = 0; x < bm.Width; x++)
@@ -308,11 +257,7 @@ namespace BMPconvert
 
                                 }
 
-
-
-
                                 Data.Append(string.Format("{0:X2}", n));
-
 
                                 PackedSize++;
 
@@ -320,15 +265,8 @@ namespace BMPconvert
                                 // pads an odd count.
                                 if (PackedSize % 2 == 0)
                                 {
-                                    WorkingPixel += (byte)n;
-
                                     Data.AppendLine(", ");
                                     Data.Append("0x");
-                                }
-                                else
-                                {
-                                    WorkingPixel = (ushort)n;
-                                    WorkingPixel <<= 8;
                                 }
 
                             }
@@ -338,44 +276,34 @@ namespace BMPconvert
                         if (PackedSize % 2 != 0)
                             Data.AppendLine("00, ");
 
-
-
                         sw.Write(Data);
                         sw.Close();
 
                         // The unpacked text is read back so that PackImage can parse the same
                         // output.
-                        StreamReader SourceImageFile = new StreamReader(ExtensionName);
+                        StreamReader SourceImageFile = new StreamReader(HeaderFileName);
                         string SourceData = SourceImageFile.ReadToEnd();
                         SourceImageFile.Close();
 
+                        int PackedSize8 = PackImage(SourceData, HeaderFileName + "8bit", 0);
 
-                       
+                        int PackedSize16 = PackImage(SourceData, HeaderFileName + "16bit", 1);
 
-                        int PackedSize8 = PackImage(SourceData, ExtensionName + "8bit", 0);
-
-
-                        int PackedSize16 = PackImage(SourceData, ExtensionName + "16bit", 1);
-
-
-                        if (Verbose  )
+                        if (Verbose)
                         {
                             if (Colors < 16)
                                 GlobalVar.Log.Append("Original size " + UnIndexedSize_unpacked.ToString() + " bytes " +
                                     "\r\nusing 8bit palette " + Indexed8Size_unpacked.ToString() + " bytes " +
                                      "\r\nusing 4bit palette " + Indexed4Size_unpacked.ToString() + " bytes " +
                                     "\r\nusing 8bit palette and 8bit packing " + PackedSize8.ToString() + " bytes " +
-                                    "\r\nusing 8bit palette and 16bit packing " + PackedSize16.ToString() + " bytes\r\n"                                     );
+                                    "\r\nusing 8bit palette and 16bit packing " + PackedSize16.ToString() + " bytes\r\n");
                             else
                                   GlobalVar.Log.Append("Original size " + UnIndexedSize_unpacked.ToString() + " bytes " +
                                     "\r\nusing 8bit palette " + Indexed8Size_unpacked.ToString() + " bytes " +
                                     "\r\nusing 8bit palette and 8bit packing " + PackedSize8.ToString() + " bytes " +
                                     "\r\nusing 8bit palette and 16bit packing " + PackedSize16.ToString() + " bytes\r\n");
                     
-
-
                         }
-
 
                         if (PackedSize8 < smallest_size)
                             smallest_size = PackedSize8;
@@ -389,33 +317,32 @@ namespace BMPconvert
                             if (Indexed4Size_unpacked < smallest_size)
                                 smallest_size = Indexed4Size_unpacked;
 
-
-                        // The chosen variant ends up under ExtensionName and the other temporary
+                        // The chosen variant ends up under HeaderFileName and the other temporary
                         // files are removed. The 8-bit unpacked file is already in place.
                         if (smallest_size == PackedSize8)
                         {
-                            File.Delete(ExtensionName);
-                            File.Move(ExtensionName + "8bit", ExtensionName);
-                            File.Delete(ExtensionName + "16bit");
+                            File.Delete(HeaderFileName);
+                            File.Move(HeaderFileName + "8bit", HeaderFileName);
+                            File.Delete(HeaderFileName + "16bit");
                         }
                        else if (smallest_size == PackedSize16)
                         {
-                            File.Delete(ExtensionName);
-                            File.Move(ExtensionName + "16bit", ExtensionName);
-                            File.Delete(ExtensionName + "8bit");
+                            File.Delete(HeaderFileName);
+                            File.Move(HeaderFileName + "16bit", HeaderFileName);
+                            File.Delete(HeaderFileName + "8bit");
                         }
                         else if (smallest_size == Indexed8Size_unpacked)
                         {
-                            File.Delete(ExtensionName + "8bit");
-                            File.Delete(ExtensionName + "16bit");
+                            File.Delete(HeaderFileName + "8bit");
+                            File.Delete(HeaderFileName + "16bit");
                         }
-                        else if (smallest_size == Indexed4Size_unpacked )
+                        else if (smallest_size == Indexed4Size_unpacked)
                         {
-                            File.Delete(ExtensionName );
-                            File.Delete(ExtensionName + "8bit");
-                            File.Delete(ExtensionName + "16bit");
+                            File.Delete(HeaderFileName);
+                            File.Delete(HeaderFileName + "8bit");
+                            File.Delete(HeaderFileName + "16bit");
                             // Produce file in 4 bit indexed mode!!
-                            sw = new StreamWriter(ExtensionName);
+                            sw = new StreamWriter(HeaderFileName);
                             // Header 0x01NN, with four 4-bit indexes per word and forty per line.
                             // Trailing digits are zero-filled to complete the last word.
                             data = "/* Mode: 4bit indexed color, unpacked */\r\n0x01" + string.Format("{0:X2}", Colors) + ",\r\n";
@@ -423,7 +350,6 @@ namespace BMPconvert
                             data = "/* Palette (" + Colors.ToString() + " colors)*/\r\n";
 
                             int c = 1;
-
 
                             foreach (uint u in Palette)
                             {
@@ -441,9 +367,7 @@ namespace BMPconvert
 
                             data = "0x";
 
-
                             PackedSize = 0;
-
 
                             for (int y = bm.Height - 1; y >= 0; y--)
                             {
@@ -462,11 +386,7 @@ namespace BMPconvert
 
                                     }
 
-
-
-
                                     data += string.Format("{0:X1}", c);
-
 
                                     PackedSize++;
 
@@ -474,7 +394,6 @@ namespace BMPconvert
                                     {
                                         data += ", 0x";
                                     }
-
 
                                     if (PackedSize % 40 == 0)
                                     {
@@ -484,7 +403,6 @@ namespace BMPconvert
                                         sw.WriteLine(data);
                                         data = "0x";
                                     }
-
 
                                 }
 
@@ -504,10 +422,6 @@ namespace BMPconvert
                         }
                     }
 
-
-
-
-
                     ConvertedFiles.Add(fdat);
                     string newname = fdat.SourceFileName;
                     if (newname.Contains('\\'))
@@ -520,22 +434,13 @@ namespace BMPconvert
 
                     newname = newname + ResizeSuffix + ".bin";
 
-
-                    if (!Form1 .SDCardMode   & MakeShortNameForInternalMemory )
+                    if (!Form1.SDCardMode & MakeShortNameForInternalMemory)
                         newname = Form1.NextShortName(false) + ".bin";
-
-
-
-
-
 
                     NamesForConvertedFiles.Add(newname);
 
-
-
-
                     FileStream f = new FileStream(GlobalVar.m_strExeFolder + "\\UserFiles\\BinImages\\" + newname, FileMode.Create);
-                    BinaryWriter sr = new BinaryWriter(f);
+                    BinaryWriter writer = new BinaryWriter(f);
 
                     // In SDCardMode, images whose best size is over 8192 bytes are stored raw in
                     // the .bin.
@@ -547,30 +452,25 @@ namespace BMPconvert
                     // little-endian.
                     if (smallest_size > maxCopySize  || Colors>255)
                     {
-                        sr.Write((ushort)(0));
+                        writer.Write((ushort)(0));
                         for (int y = bm.Height - 1; y >= 0; y--)
                         {
                             for (int x = 0; x < bm.Width; x++)
                             {
                                 uint Pixel = ConvertTo16bitColor(bm.GetPixel(x, y));
-                                sr.Write((ushort)(Pixel));
+                                writer.Write((ushort)(Pixel));
                             }
                         }
-
-
-
-
-
 
                     }
                     else
                     {
-                        StreamReader sr2 = new StreamReader(ExtensionName);
-                        string filedata = sr2.ReadToEnd();
-                        sr2.Close();
-                        // read filedata, convert to bin. Saves going over the included data twice giving speedup
+                        StreamReader reader = new StreamReader(HeaderFileName);
+                        string HeaderText = reader.ReadToEnd();
+                        reader.Close();
+                        // read the header text, convert to bin. Saves going over the included data twice giving speedup
 
-                        foreach (string data2 in filedata.Split(new char[] { ',' }))
+                        foreach (string data2 in HeaderText.Split(new char[] { ',' }))
                         {
                             // Only pieces that contain "0x" after position 0 are parsed. Each is
                             // converted back from hex to the words of the .h file.
@@ -578,26 +478,22 @@ namespace BMPconvert
                             if (ind > 0)
                             {
                                 ushort iData = ushort.Parse(data2.Substring(ind + 2), System.Globalization.NumberStyles.HexNumber);
-                                sr.Write((ushort)(iData));
+                                writer.Write(iData);
                             }
-
 
                         }
 
                     }
 
-                    sr.Close();
+                    writer.Close();
                     f.Close();
                     f.Dispose();
-
 
                     // A bitmap shown in the picture box stays in use there.
                     if (!Verbose)
                         bm.Dispose();
-                    bm = new Bitmap(10, 10);
 
                     long t2 = System.DateTime.Now.Ticks / 10000;
-
 
                     GlobalVar.ImageConversionTime += (t2 - t1);
 
@@ -605,7 +501,7 @@ namespace BMPconvert
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.Forms.MessageBox.Show("Error! Failed to convert file " + ex.Message );
+                    System.Windows.Forms.MessageBox.Show("Error! Failed to convert file " + ex.Message);
                     return ("filename.bin");
                 
                 }
@@ -627,7 +523,6 @@ namespace BMPconvert
                 return builder.ToString();
             }
 
-
             /// <summary>
             /// Run-length packs the 8-bit indexed header text written by ConvertImage into a file
             /// and returns its byte size. Mode 0 stores run lengths in one byte, up to 255. Mode 1
@@ -641,7 +536,6 @@ namespace BMPconvert
                 ImageData = ImageData.Substring(ImageData.IndexOf("\r\n"));
 
                 // Mode 0 = 8bit, 1= 16bit
-
 
                 uint MaxBlockSize = 255;
                 // A run is only encoded as a 0xFF marker, index and length once it is longer than
@@ -669,15 +563,11 @@ namespace BMPconvert
                 {
                     sData[i] = Convert.ToInt16(splitData[i].TrimStart(new[] { '\r', '\n', ' ' }), 16);
 
-
-
                 }
 
                 // The header is 0x0200 plus the colour count, so subtracting 0x200 gives the
                 // palette length. Palette entries follow at sData[1..ColorTableLength].
                 int ColorTableLength = (sData[0] - 0x200);
-
-                
 
                 int ConstantLength = 1;
                 byte Code = 0;
@@ -720,7 +610,6 @@ namespace BMPconvert
                         }
                     }
 
-                 
                     // The low byte of this word now becomes the previous byte for the look-ahead
                     // comparison.
                     Code = Data;
@@ -752,11 +641,7 @@ namespace BMPconvert
                                 ConstantLength = 1;
                             }
 
-
-
                         }
-
-
 
                     }
                     else
@@ -773,7 +658,6 @@ namespace BMPconvert
                             bPackBuffer[PackedIndex++] = (byte)(ConstantLength);
                             ConstantLength = 1;
 
-
                         }
                         else
                         {
@@ -782,26 +666,16 @@ namespace BMPconvert
 
                             ConstantLength = 1;
 
-
-
                         }
-
 
                     }
 
-
-
                 }
-
-
 
                 // The size counts 2 bytes for the header word, 2 per palette colour, and the
                 // packed bytes. For example, 10 colours and 300 packed bytes give 2 + 20 + 300 =
                 // 322.
-                filesize = (int)(2 + 2 * ColorTableLength + PackedIndex);
-
-
-
+                filesize = 2 + 2 * ColorTableLength + PackedIndex;
 
                 if (Mode == 1)
                 {
@@ -818,7 +692,6 @@ namespace BMPconvert
                     data = "/* Mode: 8bit indexed color + 8bit packing */\r\n";
                     data += "0x04" + string.Format("{0:X2}", ColorTableLength) + ", \r\n";
 
-
                 }
 
                 sw.WriteLine(data);
@@ -828,14 +701,12 @@ namespace BMPconvert
                 for (i = 0; i < ColorTableLength; i++)
                 {
 
-
                     data += "0x" + string.Format("{0:X4}", sData[i + 1]) + ", ";
                     if ((i + 1) % 10 == 0)
                     {
                         sw.WriteLine(data);
                         data = "";
                     }
-
 
                 }
                 sw.WriteLine(data + "\r\n");
@@ -848,7 +719,6 @@ namespace BMPconvert
                 {
                     data = "0x";
 
-
                     data += string.Format("{0:X2}", bPackBuffer[i + 1]);
 
                     data += string.Format("{0:X2}", bPackBuffer[i]) + ", ";
@@ -858,11 +728,7 @@ namespace BMPconvert
                         sw.Write(data);
                 }
 
-
-
-
                 sw.Close();
-
 
                 return (filesize);
             }
@@ -891,7 +757,7 @@ namespace BMPconvert
                 // In RGBmode the layout is 1-5-5-5, with the top bit 0x8000 marking an opaque
                 // pixel. Green is cut to 5 bits and red goes to the high bits. Only transparent
                 // pixels give 0; opaque black keeps bit 15 set.
-                if (GlobalVar .RGBmode)
+                if (GlobalVar.RGBmode)
                 {
                     if (ArduinoPixelRed == 0 && ArduinoPixelGreen == 0 && ArduinoPixelBlue == 0)
                         FinalPixel= 0;
@@ -902,7 +768,7 @@ namespace BMPconvert
                     }
                 }
                 else
-                    FinalPixel= (ArduinoPixelBlue << 11) + (((uint)ArduinoPixelGreen) << 5) + ((uint)ArduinoPixelRed);
+                    FinalPixel= (ArduinoPixelBlue << 11) + (ArduinoPixelGreen << 5) + ArduinoPixelRed;
 
                 return FinalPixel;
 
