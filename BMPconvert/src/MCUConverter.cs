@@ -36,7 +36,6 @@ namespace BMPconvert
         static int SaveRegNumber = 900;
         static Bitmap bmp;
 
-
         /// <summary>
         /// Resets the per-project state, emits the start-up C code and the heads of the IEC
         /// programs, and generates the default 12-pixel Tahoma font. ListOfLinks must not be empty,
@@ -182,12 +181,12 @@ namespace BMPconvert
             CFile.Append("  M24_" + ListOfLinksDotHTM[0] + "_ShowObjects(0);\r\n");
             CFile.Append("}\r\n");
 
-	        string sUserFilesFolder = GlobalVar.m_strExeFolder + "\\UserFiles\\M24_Init.c";
-	        if (!System.IO.Directory.Exists(GlobalVar.m_strExeFolder + "\\UserFiles\\"))
+            string sCFilePath = GlobalVar.m_strExeFolder + "\\UserFiles\\M24_Init.c";
+            if (!System.IO.Directory.Exists(GlobalVar.m_strExeFolder + "\\UserFiles\\"))
             {
                 System.IO.Directory.CreateDirectory(GlobalVar.m_strExeFolder + "\\UserFiles\\");
             }
-            File.WriteAllText(sUserFilesFolder, CFile.ToString(), Encoding.Default);
+            File.WriteAllText(sCFilePath, CFile.ToString(), Encoding.Default);
             
             Font myfont = new Font("Tahoma", 12, FontStyle.Regular, GraphicsUnit.Pixel);
             FontMaker.GenerateFontFile(myfont);
@@ -219,7 +218,6 @@ namespace BMPconvert
             // ".bin". The file stays open through all objects and is closed after the parse loop.
             SaveStruct.OpenFile(GlobalVar.m_strExeFolder + "\\UserFiles\\" + BinFileName.Substring(0, BinFileName.LastIndexOf('.')) + ".bin");
 
-
             CFile = new StringBuilder("#include <stm32f10x.h>\r\n");
             CFile.Append("#include <UWindows.h>\r\n");
             CFile.Append("#include <string.h>\r\n");
@@ -243,7 +241,6 @@ namespace BMPconvert
             CFile_ShowFunc.Append("{\r\n");
             CFile_ShowFunc.Append("UW_HideAllObjects(&UWindows);\r\n");
             CFile_Variables = new StringBuilder();
-
 
             ParseHTML HTMLparser = new ParseHTML();
             GlobalVar.Log.Append("CreateObjects begin, FileName: " + SourceFileName + "\r\n");
@@ -305,7 +302,6 @@ namespace BMPconvert
                             CFile_InitFunc.Append("\r\n");
                             CFile_ShowFunc.Append("UW_SetVisible(&DalsavelObjectBg, 1);\r\n");
 
-
                             SaveStruct.PointType = 12;
                             SaveStruct.PositionX = 0;
                             SaveStruct.PositionY = 0;
@@ -338,7 +334,6 @@ namespace BMPconvert
                 }
             }
 
-
             CFile_InitFunc.Append("}\r\n");
             CFile_InitFunc.Append("\r\n");
             CFile_ShowFunc.Append("}\r\n");
@@ -347,20 +342,19 @@ namespace BMPconvert
             CFile.Append(CFile_InitFunc);
             CFile.Append(CFile_ShowFunc);
 
- 
             String FileName = SourceFileName;
             // Strip path for safety
             if (FileName.Contains('\\'))
                 FileName = FileName.Substring(FileName.LastIndexOf('\\') + 1, FileName.Length - FileName.LastIndexOf('\\') - 1);
             if (FileName.Contains('/'))
                 FileName = FileName.Substring(FileName.LastIndexOf('/') + 1, FileName.Length - FileName.LastIndexOf('/') - 1);
-            string sUserFilesFolder = GlobalVar.m_strExeFolder + "\\UserFiles\\" + FileName.Substring(0, FileName.LastIndexOf('.')) + ".c";
+            string sCFilePath = GlobalVar.m_strExeFolder + "\\UserFiles\\" + FileName.Substring(0, FileName.LastIndexOf('.')) + ".c";
 
             if (!System.IO.Directory.Exists(GlobalVar.m_strExeFolder + "\\UserFiles\\"))
             {
                 System.IO.Directory.CreateDirectory(GlobalVar.m_strExeFolder + "\\UserFiles\\");
             }
-            File.WriteAllText(sUserFilesFolder, CFile.ToString(), Encoding.Default);
+            File.WriteAllText(sCFilePath, CFile.ToString(), Encoding.Default);
 
             SaveStruct.CloseFile(); // CLOSE FILE
             
@@ -530,10 +524,8 @@ namespace BMPconvert
                 // trimmed too, negative numbers lose their sign.
                 char[] ToInt = { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L', 'M', 'N', 'O', 'P', 'Q', 'R', 'S', 'T', 'U', 'V', 'W', 'X', 'Y', 'Z', ':', 'a', 'p', 'x', '-', ' ' };
 
-
                 CFile_Variables.Append("\r\n");
                 CFile_Variables.Append("//Variables for Object " + InputObject.Value + "\r\n");
-
 
                 string Object = "";
 
@@ -541,7 +533,7 @@ namespace BMPconvert
                 String[] PositionAndSize;
                 String CreateObject;
                 int Hiding;
-                string GLOBAL_BG_text;
+                string StateText;
 
                 switch (InputObject["DalsavelType"].Value)
                 {
@@ -800,7 +792,6 @@ namespace BMPconvert
                             MessageBox.Show("Object: " + InputObject.Value + ": " + InputObject["DalsavelType"].Value + " image file \"" + InputObject["src"].Value + "\" not found.\r\n");
                         }
 
-
                         ImageList += "};\r\n";
                         CFile_Variables.Append(ImageList);
 
@@ -808,11 +799,9 @@ namespace BMPconvert
                         SaveStruct.PointType = 10; //Image
                         break;
 
-
                     case "DalsavelText":
-                        GLOBAL_BG_text = "";
+                        StateText = "";
                         UInt16 text_color = 0;
-
 
                         // The border style is read before the branches, because text sizing uses
                         // it to add 5 pixels of height.
@@ -865,7 +854,7 @@ namespace BMPconvert
                                             GlobalVar.Log.Append("Invalid state text \"" + StringAndColor + "\"\r\n");
                                             continue;
                                         }
-                                        GLOBAL_BG_text = TextAndValue2[1].Trim();
+                                        StateText = TextAndValue2[1].Trim();
                                         try
                                         {
                                             text_color = (UInt16)ImageConverter.ConvertTo16bitColor(System.Drawing.ColorTranslator.FromHtml(TextAndValue2[2].Trim()));
@@ -875,8 +864,8 @@ namespace BMPconvert
                                             GlobalVar.Log.Append("Invalid state text \"" + StringAndColor + "\"\r\n");
                                             continue;
                                         }
-                                        CFile_Variables.Append("{\"" + GLOBAL_BG_text + "\", " + text_color.ToString() + ", " + tombstone.ToString() + "},\r\n");
-                                        SaveStruct.AddStateText(GLOBAL_BG_text, text_color, (Int32)tombstone);
+                                        CFile_Variables.Append("{\"" + StateText + "\", " + text_color.ToString() + ", " + tombstone.ToString() + "},\r\n");
+                                        SaveStruct.AddStateText(StateText, text_color, tombstone);
                                     }
                                 }
                                 catch { GlobalVar.Log.Append("Error reading from file " + InputObject["TextText1"].Value + "\r\n"); }
@@ -906,19 +895,19 @@ namespace BMPconvert
                                     // also receives 99999999.
                                     if (InputObject["TextValue" + Index].Value.Equals("?"))
                                         InputObject["TextValue" + Index].Value = "99999999";
-                                    GLOBAL_BG_text = InputObject["TextText" + Index].Value;
+                                    StateText = InputObject["TextText" + Index].Value;
                                     text_color = (UInt16)ImageConverter.ConvertTo16bitColor(System.Drawing.ColorTranslator.FromHtml(InputObject["TextColor" + Index].Value));
                                     tombstone = Int32.Parse(InputObject["TextValue" + Index].Value);
                                     CFile_Variables.Append("{\"" + InputObject["TextText" + Index].Value + "\", " + ImageConverter.ConvertTo16bitColor(System.Drawing.ColorTranslator.FromHtml(InputObject["TextColor" + Index].Value)).ToString() + ", " + InputObject["TextValue" + Index].Value + "},\r\n");
-                                    SaveStruct.AddStateText(GLOBAL_BG_text, text_color, (Int32)tombstone);
+                                    SaveStruct.AddStateText(StateText, text_color, tombstone);
                                 }
                                 else
                                 {
-                                    GLOBAL_BG_text = "";
+                                    StateText = "";
                                     text_color = 0;
                                     tombstone = 0;
                                     CFile_Variables.Append("{\"\\0\", 0, 0},\r\n");
-                                    SaveStruct.AddStateText(GLOBAL_BG_text, text_color, (Int32)tombstone);
+                                    SaveStruct.AddStateText(StateText, text_color, tombstone);
                                     break;
                                 }
                             }
@@ -939,7 +928,7 @@ namespace BMPconvert
                             {
                                 System.Drawing.Color textcol = System.Drawing.ColorTranslator.FromHtml(InputObject["TextColor0"].Value);
                                 UInt16 Color = UInt16.Parse(ImageConverter.ConvertTo16bitColor(textcol).ToString());
-                                SaveStruct.AddStateText(InputObject["TextText0"].Value, Color, (Int32)99999999);
+                                SaveStruct.AddStateText(InputObject["TextText0"].Value, Color, 99999999);
                             }
                         }
                         else
@@ -1013,24 +1002,23 @@ namespace BMPconvert
                     }
                 }
 
-
-                string Object1 = "";
+                string ObjectFont = "";
                 
                 if (InputObject["DalsavelTextSize"] != null && InputObject["DalsavelBold"] != null && InputObject["TextText0"] != null)
                 {
-                    string BoldText1 = "";
-                    System.Drawing.FontStyle BoldText2 = FontStyle.Regular;
+                    string BoldSuffix = "";
+                    System.Drawing.FontStyle BoldStyle = FontStyle.Regular;
                     if (InputObject["DalsavelBold"].Value.Equals("1"))
                     {
-                        BoldText1 = "b";
-                        BoldText2 = FontStyle.Bold;
+                        BoldSuffix = "b";
+                        BoldStyle = FontStyle.Bold;
                     }
-                    System.Drawing.Font myfont = new Font("Tahoma", (float)(Convert.ToInt32(InputObject["DalsavelTextSize"].Value)), BoldText2, GraphicsUnit.Pixel);
+                    System.Drawing.Font myfont = new Font("Tahoma", Convert.ToInt32(InputObject["DalsavelTextSize"].Value), BoldStyle, GraphicsUnit.Pixel);
                     Bitmap MeasureBitmap = new Bitmap(200, 60);
                     PaintEventArgs earg = new PaintEventArgs(Graphics.FromImage(MeasureBitmap), new Rectangle());
                     earg.Graphics.PageUnit = GraphicsUnit.Pixel;
                     TextFormatFlags txtformatflag = TextFormatFlags.NoPadding;
-                    Size txtsize = new Size(int.MaxValue, (int)(int.MaxValue));
+                    Size txtsize = new Size(int.MaxValue, int.MaxValue);
                     Size textsize = TextRenderer.MeasureText(earg.Graphics, InputObject["TextText0"].Value, myfont, txtsize, txtformatflag);
                     earg.Graphics.Dispose();
                     MeasureBitmap.Dispose();
@@ -1053,7 +1041,7 @@ namespace BMPconvert
                     // The font file name uses the size in points. Example: "tahoma9b.bin" for a
                     // bold font of 12 pixels, because 12 px at 96 DPI is 9 pt.
                     font = (int)myfont.SizeInPoints;
-                    string FontBinFileName = "tahoma" + font.ToString() + BoldText1 + ".bin";
+                    string FontBinFileName = "tahoma" + font.ToString() + BoldSuffix + ".bin";
 
                     // Each font size and style is generated only once per output folder.
                     if (!System.IO.File.Exists(GlobalVar.m_strExeFolder + "\\UserFiles\\" + FontBinFileName))
@@ -1061,11 +1049,11 @@ namespace BMPconvert
                         FontMaker.GenerateFontFile(myfont);
                     }
 
-                    Object1 += "UW_SetFont(pDalsavelObject" + InputObject.Value + ", (void*)&sTahoma" + font.ToString() + BoldText1 + ");\r\n";
+                    ObjectFont += "UW_SetFont(pDalsavelObject" + InputObject.Value + ", (void*)&sTahoma" + font.ToString() + BoldSuffix + ");\r\n";
 
                     SaveStruct.Font = (ushort)font;
                     // Bit 15 of the font field flags bold, and the low bits hold the point size.
-                    if (BoldText1 == "b") SaveStruct.Font |= 32768;
+                    if (BoldSuffix == "b") SaveStruct.Font |= 32768;
                     myfont.Dispose();
                 }
 
@@ -1193,7 +1181,7 @@ namespace BMPconvert
                     }
                 }
 
-                string Object2 = "";
+                string ObjectMinMidMax = "";
                 int UnitIndex = 0;
                 int ValueType = 0;
                 string OpMode = "";
@@ -1344,10 +1332,10 @@ namespace BMPconvert
                     // if any limit defined, put them into static file
                     if (ScaleMin != "0x80000000" || ScaleMax != "0x7FFFFFFF")
                     {
-                        Object2 += "UW_SetMinMidMax(pDalsavelObject" + InputObject.Value + ", " + ScaleMin + ", -9999, " + ScaleMax + "); //";
+                        ObjectMinMidMax += "UW_SetMinMidMax(pDalsavelObject" + InputObject.Value + ", " + ScaleMin + ", -9999, " + ScaleMax + "); //";
                         if (ScaleMin == "0x80000000") ScaleMin = "undef";
                         if (ScaleMax == "0x7FFFFFFF") ScaleMax = "undef";
-                        Object2 += "Min: " + ScaleMin + ", Mid: undef, Max: " + ScaleMax + "\r\n";
+                        ObjectMinMidMax += "Min: " + ScaleMin + ", Mid: undef, Max: " + ScaleMax + "\r\n";
                     }
                     //this is not same variable as "Unit"
                     UnitIndex = UnitLookUp(Unit);
@@ -1388,7 +1376,6 @@ namespace BMPconvert
                     // guessed from the text.
                     if (ValueType == 0) ValueType = DecCount;
                     
-
                 }
 
                 // Adding 128 sets the top bit of the unit byte as the "space before unit" flag.
@@ -1410,10 +1397,10 @@ namespace BMPconvert
                     SaveStruct.SetMax(int.Parse(InputObject["MaxValue"].Value));
                     // This assignment replaces any min/max line built from the #MIN/#MAX options,
                     // so for bars the bar attributes win.
-                    Object2 = "UW_SetMinMidMax(pDalsavelObject" + InputObject.Value + ", " + InputObject["MinValue"].Value + ", " + InputObject["MiddleValue"].Value + ", " + InputObject["MaxValue"].Value + "); //";
+                    ObjectMinMidMax = "UW_SetMinMidMax(pDalsavelObject" + InputObject.Value + ", " + InputObject["MinValue"].Value + ", " + InputObject["MiddleValue"].Value + ", " + InputObject["MaxValue"].Value + "); //";
                 }
 
-                string object3 = "";
+                string ObjectModbusRegister = "";
                 if (InputObject["DalsavelPntId"].Value.Contains("POINT"))
                 {
                     // A project may use either POINTxx ids (the panel is a Modbus slave polled by
@@ -1459,10 +1446,9 @@ namespace BMPconvert
                             }
                             else
                             {
-                                int PointNum = tmpObjNumber;
                                 IEC_GlobalVariables.Append("DisplayPoint" + tmpObjNumber.ToString() + " : real;\r\n");
                                 IEC_ProgramVarExternal.Append("DisplayPoint" + tmpObjNumber.ToString() + " : real;\r\n");
-                                IEC_Program.Append("(* POINT" + PointNum.ToString() + ": " + Info + " *)\r\n");
+                                IEC_Program.Append("(* POINT" + tmpObjNumber.ToString() + ": " + Info + " *)\r\n");
 
                                 bool IsSetPoint = false;
                                 if (InputObject["DalsavelManualEnabled"] != null && InputObject["DalsavelManualEnabled"].Value == "1")
@@ -1534,7 +1520,7 @@ namespace BMPconvert
                             // three registers. Example: POINT1 maps to 0 and POINT4 to 9.
                             tmpObjNumber -= 1;
                             tmpObjNumber *= 3;
-                            object3 += "UW_SetModbusRegister(pDalsavelObject" + InputObject.Value + ", " + tmpObjNumber.ToString() + ");\r\n";
+                            ObjectModbusRegister += "UW_SetModbusRegister(pDalsavelObject" + InputObject.Value + ", " + tmpObjNumber.ToString() + ");\r\n";
                             SaveStruct.ModbusReg = (ushort)tmpObjNumber;
                         }
                         catch
@@ -1566,7 +1552,7 @@ namespace BMPconvert
                         // 0, holding register, one INT16 register.
                         ushort modbusaddress = 1; //If these are not defined set the default values first
                         ushort modbusreg = 0;
-                        ushort modbusreccount = 1;
+                        ushort modbusregcount = 1;
                         ushort modbustype = 8;
                         string modbusregtype = "Holding Register";
                         ushort modbusregformat = 1;
@@ -1584,14 +1570,14 @@ namespace BMPconvert
                             else if (modbusparam.Contains("DISCRETE")) { modbusregtype = "Discrete Input"; modbusregformatstring = "BIT"; modbustype = 11; modbusregformat = 9; }
                             else if (modbusparam.Contains("COIL")) { modbusregtype = "Coil"; modbusregformatstring = "BIT"; modbustype = 10; modbusregformat = 9; }
                             else if (modbusparam.Contains("SINGLEREG")) { modbusregtype = "Single Holding Register"; modbustype = 15; }
-                            else if (modbusparam.Contains("UINT16")) { modbusregformatstring = "UINT16"; modbusregformat = 2; modbusreccount = 1; }
-                            else if (modbusparam.Contains("INT16")) { modbusregformatstring = "INT16"; modbusregformat = 1; modbusreccount = 1; }
-                            else if (modbusparam.Contains("REV_INT32")) { modbusregformatstring = "REV_INT32"; modbusregformat = 5; modbusreccount = 2; }
-                            else if (modbusparam.Contains("REV_UINT32")) { modbusregformatstring = "REV_UINT32"; modbusregformat = 6; modbusreccount = 2; }
-                            else if (modbusparam.Contains("UINT32")) { modbusregformatstring = "UINT32"; modbusregformat = 4; modbusreccount = 2; }
-                            else if (modbusparam.Contains("INT32")) { modbusregformatstring = "INT32"; modbusregformat = 3; modbusreccount = 2; }
-                            else if (modbusparam.Contains("REV_FLOAT")) { modbusregformatstring = "REV_FLOAT"; modbusregformat = 8; modbusreccount = 2; }
-                            else if (modbusparam.Contains("FLOAT")) { modbusregformatstring = "FLOAT"; modbusregformat = 7; modbusreccount = 2; }
+                            else if (modbusparam.Contains("UINT16")) { modbusregformatstring = "UINT16"; modbusregformat = 2; modbusregcount = 1; }
+                            else if (modbusparam.Contains("INT16")) { modbusregformatstring = "INT16"; modbusregformat = 1; modbusregcount = 1; }
+                            else if (modbusparam.Contains("REV_INT32")) { modbusregformatstring = "REV_INT32"; modbusregformat = 5; modbusregcount = 2; }
+                            else if (modbusparam.Contains("REV_UINT32")) { modbusregformatstring = "REV_UINT32"; modbusregformat = 6; modbusregcount = 2; }
+                            else if (modbusparam.Contains("UINT32")) { modbusregformatstring = "UINT32"; modbusregformat = 4; modbusregcount = 2; }
+                            else if (modbusparam.Contains("INT32")) { modbusregformatstring = "INT32"; modbusregformat = 3; modbusregcount = 2; }
+                            else if (modbusparam.Contains("REV_FLOAT")) { modbusregformatstring = "REV_FLOAT"; modbusregformat = 8; modbusregcount = 2; }
+                            else if (modbusparam.Contains("FLOAT")) { modbusregformatstring = "FLOAT"; modbusregformat = 7; modbusregcount = 2; }
                             else if (modbusparam.Contains("BITMASK"))
                             {
                                 // The mask follows a ';' and is parsed as hexadecimal. Example:
@@ -1599,24 +1585,24 @@ namespace BMPconvert
                                 modbusregformatparameter = ushort.Parse(modbusparam.Substring(modbusparam.IndexOf(';') + 1), System.Globalization.NumberStyles.HexNumber);
                                 modbusregformatstring = "BITMASK";
                                 modbusregformat = 10;
-                                modbusreccount = 1;
+                                modbusregcount = 1;
                             }
 
                         }
                         GlobalVar.Log.AppendLine("Added modbusdevice. Address=" + modbusaddress.ToString() + ", StartRegister=" + modbusreg.ToString() + ", RegisterType=" + modbusregtype + ", RegisterFormat=" + modbusregformatstring);
-                        SaveStruct.AddModbusMaster(modbusaddress, modbusreg, modbusreccount, modbustype, modbusregformat, modbusregformatparameter);
+                        SaveStruct.AddModbusMaster(modbusaddress, modbusreg, modbusregcount, modbustype, modbusregformat, modbusregformatparameter);
 
-                        ModbusDevice tmp = new ModbusDevice();
-                        tmp.DeviceAddress = modbusaddress;
-                        tmp.DeviceFormat = modbusregformat;
-                        tmp.DeviceRegCount = modbusreccount;
-                        tmp.DeviceReadReg = modbusreg;
-                        tmp.DeviceWriteReg = modbusreg;
+                        ModbusDevice device = new ModbusDevice();
+                        device.DeviceAddress = modbusaddress;
+                        device.DeviceFormat = modbusregformat;
+                        device.DeviceRegCount = modbusregcount;
+                        device.DeviceReadReg = modbusreg;
+                        device.DeviceWriteReg = modbusreg;
                         // Read and write use the same register, with a fixed 50 timeout for every
                         // master device.
-                        tmp.DeviceTimeout = 50;
-                        tmp.DeviceType = modbustype;
-                        GlobalVar.ModbusDevices.Add(tmp);
+                        device.DeviceTimeout = 50;
+                        device.DeviceType = modbustype;
+                        GlobalVar.ModbusDevices.Add(device);
                     }
                     catch
                     {
@@ -1625,7 +1611,7 @@ namespace BMPconvert
                     }
                 }
 
-                string object6 = "";
+                string ObjectCharSet = "";
 
                 if (InputObject["DalsavelManualEnabled"] != null)
                 {
@@ -1638,7 +1624,7 @@ namespace BMPconvert
                         if (InputObject["DalsavelShowSetValue"] != null)
                             InputObject["DalsavelManualEnabled"].Value = InputObject["DalsavelShowSetValue"].Value;
                     }
-                    object6 += "UW_SetShowCharSet(pDalsavelObject" + InputObject.Value + ", " + InputObject["DalsavelManualEnabled"].Value + ");\r\n";
+                    ObjectCharSet += "UW_SetShowCharSet(pDalsavelObject" + InputObject.Value + ", " + InputObject["DalsavelManualEnabled"].Value + ");\r\n";
                     // Values 2 (PIN mode) and 3 (bar without edit) set earlier have priority and
                     // are not replaced by the plain 0/1 edit flag.
                     if (SaveStruct.EnableCharSet < 2)
@@ -1689,19 +1675,19 @@ namespace BMPconvert
                 SaveStruct.FrontColor = UInt16.Parse(ImageConverter.ConvertTo16bitColor(FrontColor).ToString());
                 SaveStruct.BgColor = UInt16.Parse(ImageConverter.ConvertTo16bitColor(BgColor).ToString());
 
-                string object7 = "";
+                string ObjectHiding = "";
                 if (InputObject["DalsavelHideObject"] != null)
                 {
                     // Only hide modes 1 to 3 are written. NOSCALE in the point id forces mode 3
                     // earlier.
                     if (InputObject["DalsavelHideObject"].Value.Equals("1") || InputObject["DalsavelHideObject"].Value.Equals("2") || InputObject["DalsavelHideObject"].Value.Equals("3"))
                     {
-                        object7 += "UW_SetHiding(pDalsavelObject" + InputObject.Value + ", " + InputObject["DalsavelHideObject"].Value + ", " + InputObject["DalsavelHideValue"].Value + ");\r\n";
+                        ObjectHiding += "UW_SetHiding(pDalsavelObject" + InputObject.Value + ", " + InputObject["DalsavelHideObject"].Value + ", " + InputObject["DalsavelHideValue"].Value + ");\r\n";
                         SaveStruct.HideMode = UInt16.Parse(InputObject["DalsavelHideObject"].Value);
                         SaveStruct.HideValue = Int32.Parse(InputObject["DalsavelHideValue"].Value);
                     }
                 }
-                string object8 = "";
+                string ObjectFixedValue = "";
                 if (InputObject["DalsavelFixedValue"] != null)
                 {
                     string FixedValueOrg = InputObject["DalsavelFixedValue"].Value; 
@@ -1752,7 +1738,7 @@ namespace BMPconvert
                         }
                         if (fixedvalue > 0)
                         {
-                            object8 += "UW_SetFixedValue(pDalsavelObject" + InputObject.Value + ", " + fixedvalue.ToString() + ", DalsavelFixedValues" + InputObject.Value + ");\r\n";
+                            ObjectFixedValue += "UW_SetFixedValue(pDalsavelObject" + InputObject.Value + ", " + fixedvalue.ToString() + ", DalsavelFixedValues" + InputObject.Value + ");\r\n";
                             int[] VALUES;
                             if (fixedvaluetype == 0)
                             {
@@ -1777,14 +1763,14 @@ namespace BMPconvert
                                 else if (fixedvaluetype == 254) // subtract ?
                                 { 
                                     VALUES[1] = int.Parse(FixedValue[1]);
-                                    SaveStruct.SetMin((int)VALUES[1]);
+                                    SaveStruct.SetMin(VALUES[1]);
                                     SaveStruct.SetMax(int.Parse(FixedValue[2]));
                                 }
                                 else // addvalue
                                 {
                                     VALUES[1] = int.Parse(FixedValue[2]);
                                     SaveStruct.SetMin(int.Parse(FixedValue[1]));
-                                    SaveStruct.SetMax((int)VALUES[1]);
+                                    SaveStruct.SetMax(VALUES[1]);
                                 }
                             }
                             SaveStruct.AddFixedValue(fixedvaluetype, VALUES);
@@ -1796,8 +1782,8 @@ namespace BMPconvert
                     }
                 }
 
-                string object9 = "";
-                string object10 = "";
+                string ObjectCaption = "";
+                string ObjectTimer = "";
 
                 string PointIdUpper = InputObject["DalsavelPntId"].Value.ToUpper();
 
@@ -1811,32 +1797,32 @@ namespace BMPconvert
                     {
                         if (TextFor == "TIME" || PointIdUpper == "TIME")
                         {
-                            object9 += "UTIL_TimeToStr((uint8_t*)DalsavelString" + InputObject.Value + ", 0);\r\n";
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_TIME_CAPTION);\r\n";
-                            object10 += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
+                            ObjectCaption += "UTIL_TimeToStr((uint8_t*)DalsavelString" + InputObject.Value + ", 0);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_TIME_CAPTION);\r\n";
+                            ObjectTimer += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
                             SaveStruct.CaptionType = 252;
 
                         }
                         else if (TextFor == "TIME2" || PointIdUpper == "TIME2")
                         {
-                            object9 += "UTIL_TimeToStr((uint8_t*)DalsavelString" + InputObject.Value + ", 1);\r\n";
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_TIME2_CAPTION);\r\n";
-                            object10 += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
+                            ObjectCaption += "UTIL_TimeToStr((uint8_t*)DalsavelString" + InputObject.Value + ", 1);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_TIME2_CAPTION);\r\n";
+                            ObjectTimer += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
                             SaveStruct.CaptionType = 253;
                         }
                         else if (PointIdUpper.StartsWith("TIME3")) { SaveStruct.CaptionType = 247;}
                         else if (PointIdUpper.StartsWith("TIME4")) { SaveStruct.CaptionType = 248;}
                         else if (TextFor == "DATE" || PointIdUpper == "DATE")
                         {
-                            object9 += "UTIL_TimeToStr((uint8_t*)DalsavelString" + InputObject.Value + ", 2);\r\n";
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_DATE_CAPTION);\r\n";
-                            object10 += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
+                            ObjectCaption += "UTIL_TimeToStr((uint8_t*)DalsavelString" + InputObject.Value + ", 2);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_DATE_CAPTION);\r\n";
+                            ObjectTimer += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
                             SaveStruct.CaptionType = 254;
                         }
                         else if (TextFor == "TEMPERATURE" || PointIdUpper == "TEMPERATURE")
                         {
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_TEMPERATURE_CAPTION);\r\n";
-                            object10 += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_TEMPERATURE_CAPTION);\r\n";
+                            ObjectTimer += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 1000);\r\n";
                             SaveStruct.CaptionType = 250;
                         }
                         else if (TextFor == "TEMPERATURE_C0" || PointIdUpper == "TEMPERATURE_C0") {SaveStruct.CaptionType = 243;}
@@ -1850,43 +1836,43 @@ namespace BMPconvert
 
                         else if (TextFor == "VERSION" || PointIdUpper == "VERSION")
                         {
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VERSION_CAPTION);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VERSION_CAPTION);\r\n";
                             SaveStruct.CaptionType = 249;
                         }
                         else if (InputObject["DalsavelTextShowValue"].Value.Equals("1") && TextFor.StartsWith("STRING"))
                         {
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_REGISTER_CAPTION);\r\n";
-                            object10 += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 100);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_REGISTER_CAPTION);\r\n";
+                            ObjectTimer += "UW_SetTimer(pDalsavelObject" + InputObject.Value + ", (void*)UW_UpdateObject, 100);\r\n";
                             SaveStruct.CaptionType = 251;
                         }
                         else if (InputObject["DalsavelTextShowValue"].Value.Equals("1"))
                         {
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VALUE_CAPTION);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VALUE_CAPTION);\r\n";
                             SaveStruct.CaptionType = 255;
                         }
                         else
                         {
-                            object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_FIXED_CAPTION);\r\n";
+                            ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_FIXED_CAPTION);\r\n";
                         }
                     }
                     else if (InputObject["DalsavelTextShowValue"].Value.Equals("1"))
                     {
-                        object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VALUE_CAPTION);\r\n";
+                        ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VALUE_CAPTION);\r\n";
                         SaveStruct.CaptionType = 255;
                     }
                     else
                     {
-                        object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", sDalsavelString" + InputObject.Value + "[0].pText, strlen(sDalsavelString" + InputObject.Value + "[0].pText), UW_LOOKUP_CAPTION);\r\n";
+                        ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", sDalsavelString" + InputObject.Value + "[0].pText, strlen(sDalsavelString" + InputObject.Value + "[0].pText), UW_LOOKUP_CAPTION);\r\n";
                     }
                 }
                 else if (InputObject["DalsavelType"].Value == "DalsavelAnalogPoint")
                 {
-                    object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VALUE_CAPTION);\r\n";
+                    ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_VALUE_CAPTION);\r\n";
                     SaveStruct.CaptionType = 255;
                 }
                 else if (InputObject["DalsavelType"].Value == "DalsavelBinaryPoint")
                 {
-                    object9 += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_FIXED_CAPTION);\r\n";
+                    ObjectCaption += "UW_SetCaption(pDalsavelObject" + InputObject.Value + ", DalsavelString" + InputObject.Value + ", strlen(DalsavelString" + InputObject.Value + "), UW_FIXED_CAPTION);\r\n";
                     SaveStruct.CaptionType = 0;
                 }
                 // The time-schedule ids override any caption type chosen above. Schedules 1 to 5
@@ -2098,7 +2084,6 @@ namespace BMPconvert
 
                 CFile_InitFunc.Append("//Object " + InputObject.Value + "\r\n");
 
-
                 // An object that lies partly off the page is not created. ClearPoint discards the
                 // page-file record built so far, and a #warning is placed in the C output instead.
                 if (Hiding == 1)
@@ -2116,20 +2101,20 @@ namespace BMPconvert
                     CFile_InitFunc.Append(ObjectSize);
                     CFile_InitFunc.Append(FrontColorS);
                     CFile_InitFunc.Append(BgColorS);
-                    CFile_InitFunc.Append(object9);
-                    CFile_InitFunc.Append(object10);
+                    CFile_InitFunc.Append(ObjectCaption);
+                    CFile_InitFunc.Append(ObjectTimer);
 
                     // Objects start hidden, and the page's ShowObjects function makes them
                     // visible, so only one page's objects are shown at a time.
                     CFile_InitFunc.Append("UW_SetVisible(pDalsavelObject" + InputObject.Value + ", 0);\r\n");
-                    CFile_InitFunc.Append(object3);
-                    CFile_InitFunc.Append(Object1);
+                    CFile_InitFunc.Append(ObjectModbusRegister);
+                    CFile_InitFunc.Append(ObjectFont);
                     CFile_InitFunc.Append(CreateObject);
-                    CFile_InitFunc.Append(object7);
+                    CFile_InitFunc.Append(ObjectHiding);
 
-                    CFile_InitFunc.Append(object8);
-                    CFile_InitFunc.Append(object6);
-                    CFile_InitFunc.Append(Object2);
+                    CFile_InitFunc.Append(ObjectFixedValue);
+                    CFile_InitFunc.Append(ObjectCharSet);
+                    CFile_InitFunc.Append(ObjectMinMidMax);
                     CFile_InitFunc.Append("\r\n");
                     CFile_ShowFunc.Append("UW_SetVisible(pDalsavelObject" + InputObject.Value + ", 1);\r\n");
 
