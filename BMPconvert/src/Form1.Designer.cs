@@ -59,7 +59,7 @@ namespace BMPconvert {
             this.webBrowser2.ScrollBarsEnabled = false;
             this.webBrowser2.Size = new System.Drawing.Size(875, 565);
             this.webBrowser2.TabIndex = 4;
-            this.webBrowser2.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(this.webBrowser1_DocumentCompleted);
+            this.webBrowser2.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(this.webBrowser2_DocumentCompleted);
             // 
             // SDmode
             // 
@@ -70,7 +70,7 @@ namespace BMPconvert {
             this.SDmode.TabIndex = 5;
             this.SDmode.Text = "uSD-card";
             this.SDmode.UseVisualStyleBackColor = true;
-            this.SDmode.CheckedChanged += new System.EventHandler(this.SDmode_CheckStateChanged);
+            this.SDmode.CheckedChanged += new System.EventHandler(this.SDmode_CheckedChanged);
             // 
             // TransparencyImages
             // 
@@ -203,7 +203,7 @@ namespace BMPconvert {
             this.cbRelativePath.TabIndex = 15;
             this.cbRelativePath.Text = "Use fixed symbol path (relative to execution folder)";
             this.cbRelativePath.UseVisualStyleBackColor = true;
-            this.cbRelativePath.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.cbRelativePath.CheckedChanged += new System.EventHandler(this.cbRelativePath_CheckedChanged);
             // 
             // SymbolPath
             // 

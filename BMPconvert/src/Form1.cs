@@ -254,7 +254,7 @@ namespace BMPconvert {
         /// "9a", "ab", and the first three-letter name "aaa" comes after 36 + 36*36 = 1332 names.
         /// </summary>
         private static string GetNextStr() {
-            string TextList = "";
+            string ShortName = "";
             string letters = "abcdefghijklmnopqrstuvwxyz0123456789";
             // The carry is checked before the character is read, so FirstLetter may rest at 36
             // between calls.
@@ -268,12 +268,12 @@ namespace BMPconvert {
                 ThirdLetter++;
                 SecondLetter = 0;
             }
-            TextList += letters[FirstLetter++];
+            ShortName += letters[FirstLetter++];
             if(SecondLetter >= 0)
-                TextList += letters[SecondLetter];
+                ShortName += letters[SecondLetter];
             if(ThirdLetter >= 0)
-                TextList += letters[ThirdLetter];
-            return TextList;
+                ShortName += letters[ThirdLetter];
+            return ShortName;
         }
 
         // main conversion thread started by button1_Click event handler
@@ -314,7 +314,7 @@ namespace BMPconvert {
 
         }
         // event triggered when a page is loaded, then trigger getImage() in htmltoimage class for each link
-        private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
+        private void webBrowser2_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
             HTMLtoImage.DocumentLoaded();
         }
 
@@ -454,8 +454,8 @@ namespace BMPconvert {
                                 // read and the write register; a later READREG or WRITEREG
                                 // replaces one of them. Type codes are HOLDING 8, INPUT 9, COIL
                                 // 10, DISCRETE 11 and SINGLEREG 15.
-                                string[] VeryTempArray = text.Substring(text.IndexOf('=') + 1).Split(',');
-                                foreach(string TempStr in VeryTempArray) {
+                                string[] Parameters = text.Substring(text.IndexOf('=') + 1).Split(',');
+                                foreach(string TempStr in Parameters) {
                                     string TempStrTrim = TempStr.Trim();
                                     if(TempStrTrim.StartsWith("ADDRESS:")) {
                                         device.DeviceAddress = UInt16.Parse(TempStrTrim.Substring(TempStrTrim.IndexOf(':') + 1));
@@ -493,12 +493,12 @@ namespace BMPconvert {
                             else if(text.StartsWith("SENDTEMPERATURE=")) {
                                 ModbusDevice device = new ModbusDevice();
                                 // SENDTEMPERATURE=ADDRESS:1,WRITEREG:1,TIMEOUT:5000
-                                string[] VeryTempArray = text.Substring(text.IndexOf('=') + 1).Split(',');
+                                string[] Parameters = text.Substring(text.IndexOf('=') + 1).Split(',');
                                 // Temperature sends are always type 12 with one register; STARTREG
                                 // and WRITEREG mean the same here.
                                 device.DeviceType = 12;
                                 device.DeviceRegCount = 1;
-                                foreach(string TempStr in VeryTempArray) {
+                                foreach(string TempStr in Parameters) {
                                     string TempStrTrim = TempStr.Trim();
                                     if(TempStrTrim.StartsWith("ADDRESS:")) {
                                         device.DeviceAddress = UInt16.Parse(TempStrTrim.Substring(TempStrTrim.IndexOf(':') + 1));
@@ -515,13 +515,13 @@ namespace BMPconvert {
                             else if(text.StartsWith("SENDREGISTERS=")) {
                                 ModbusDevice device = new ModbusDevice();
                                 // SENDREGISTERS=ADDRESS:1,WRITEREG:1,COUNT:1,SOURCEREG:1,TIMEOUT:5000,SENDIF:SCH1=1
-                                string[] VeryTempArray = text.Substring(text.IndexOf('=') + 1).Split(',');
+                                string[] Parameters = text.Substring(text.IndexOf('=') + 1).Split(',');
                                 // Register sends start as type 13 (copy from SOURCEREG).
                                 // COUNT:SINGLE alone gives 16, FIXEDVALUE alone 14, both give 17
                                 // in either order, and a SOURCEREG after FIXEDVALUE turns 14 or 17
                                 // back to 13.
                                 device.DeviceType = 13;
-                                foreach(string TempStr in VeryTempArray) {
+                                foreach(string TempStr in Parameters) {
                                     string TempStrTrim = TempStr.Trim();
                                     if(TempStrTrim.StartsWith("ADDRESS:")) {
                                         device.DeviceAddress = UInt16.Parse(TempStrTrim.Substring(TempStrTrim.IndexOf(':') + 1));
@@ -552,16 +552,16 @@ namespace BMPconvert {
                                         // (8), and COIL (10), DISCRETE (11) or INPUT (9) override
                                         // it. The address must fit in a byte.
                                         if(strTemp.Contains('.')) {
-                                            string[] strTemP = strTemp.Split('.');
-                                            device.DeviceReadAddress = byte.Parse(strTemP[0]);
-                                            device.DeviceSourceReg = UInt16.Parse(strTemP[1]);
+                                            string[] SourceParts = strTemp.Split('.');
+                                            device.DeviceReadAddress = byte.Parse(SourceParts[0]);
+                                            device.DeviceSourceReg = UInt16.Parse(SourceParts[1]);
                                             device.DeviceReadType = 8; // default holding
-                                            // Without a third part, strTemP[2] throws; the
+                                            // Without a third part, SourceParts[2] throws; the
                                             // exception is caught, so the holding default stays.
                                             try {
-                                                if(strTemP[2].ToUpper().Contains("COIL")) device.DeviceReadType = 10;
-                                                else if(strTemP[2].ToUpper().Contains("DISCRETE")) device.DeviceReadType = 11;
-                                                else if(strTemP[2].ToUpper().Contains("INPUT")) device.DeviceReadType = 9;
+                                                if(SourceParts[2].ToUpper().Contains("COIL")) device.DeviceReadType = 10;
+                                                else if(SourceParts[2].ToUpper().Contains("DISCRETE")) device.DeviceReadType = 11;
+                                                else if(SourceParts[2].ToUpper().Contains("INPUT")) device.DeviceReadType = 9;
                                             }
                                             catch { }
                                         }
@@ -725,7 +725,6 @@ namespace BMPconvert {
             }
         }
 
-
         /////////////////////////////////////////////////////////////////////////////////////////
         //      generate custom buttons 
         private void GenerateCustomButtons() {
@@ -770,7 +769,7 @@ namespace BMPconvert {
                 // append, the name is cut to 36.
                 if(namearr[0].Length > 49 - append.Length)
                     namearr[0] = namearr[0].Substring(0, (49 - append.Length));
-                //  create inddex.bin
+                //  create index.bin
                 M24_BinWriter index = new M24_BinWriter(GlobalVar.m_strExeFolder + @"\UserFiles\" + "index.bin");
 
                 string mPageFileName = "m24_" + namearr[0].ToLower() + ".bin";
@@ -860,14 +859,14 @@ namespace BMPconvert {
                 FileInfo f = new FileInfo(GlobalVar.m_strExeFolder + @"\TemporaryFiles\" + "Data.bin");
                 // Share of MaxInternalMemory used by Data.bin, truncated. For example, 130048
                 // bytes out of 260096 gives 50.
-                GlobalVar.UsedProjectSpace = (int)((double)f.Length / (double)GlobalVar.MaxInternalMemory * 100);
+                GlobalVar.UsedProjectSpace = (int)((double)f.Length / GlobalVar.MaxInternalMemory * 100);
                 GlobalVar.Log.Append("Project data is using " + GlobalVar.UsedProjectSpace + "% of project space");
-                string fileLang = GlobalVar.m_strExeFolder + @"\UserFiles\" + "MULTI-DISP.dat-" + namearr[0].Replace(' ', '_') + append.Replace(' ', '_');
+                string DatFileName = GlobalVar.m_strExeFolder + @"\UserFiles\" + "MULTI-DISP.dat-" + namearr[0].Replace(' ', '_') + append.Replace(' ', '_');
                 // Same data file under a second name; the copy overwrites an existing one.
-                string fileLang2 = GlobalVar.m_strExeFolder + @"\UserFiles\" + "PASSTH-10-MULTI-DISP.dat-" + namearr[0].Replace(' ', '_') + append.Replace(' ', '_');
-                success = DatFile.SaveFile(fileLang);
-                if(File.Exists(fileLang)) {
-                    File.Copy(fileLang, fileLang2, true);
+                string DatFileCopyName = GlobalVar.m_strExeFolder + @"\UserFiles\" + "PASSTH-10-MULTI-DISP.dat-" + namearr[0].Replace(' ', '_') + append.Replace(' ', '_');
+                success = DatFile.SaveFile(DatFileName);
+                if(File.Exists(DatFileName)) {
+                    File.Copy(DatFileName, DatFileCopyName, true);
                 }
                 if(SDCardMode) {
                     // The SD package holds every .bin, the MULTI-DISP.dat file just saved, and the
@@ -942,7 +941,7 @@ namespace BMPconvert {
             return result;
         }
 
-        private void SDmode_CheckStateChanged(object sender, EventArgs e) {
+        private void SDmode_CheckedChanged(object sender, EventArgs e) {
             SDCardMode = SDmode.Checked;
         }
 
@@ -1112,9 +1111,9 @@ namespace BMPconvert {
                         // The handler is detached so restoring the option does not open the folder
                         // browser. SymbolPath.Text relies on RelativeSymbolsPath coming from an
                         // earlier line, which is the order FormClosing writes.
-                        cbRelativePath.CheckedChanged -= new System.EventHandler(this.checkBox1_CheckedChanged);
+                        cbRelativePath.CheckedChanged -= new System.EventHandler(this.cbRelativePath_CheckedChanged);
                         cbRelativePath.Checked = text1.ToLower().Contains("true");
-                        cbRelativePath.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+                        cbRelativePath.CheckedChanged += new System.EventHandler(this.cbRelativePath_CheckedChanged);
                         GlobalVar.UseRelativePath = cbRelativePath.Checked;
                         if(cbRelativePath.Checked) {
                             SymbolPath.Visible = true;
@@ -1215,7 +1214,7 @@ namespace BMPconvert {
         /// Setting Checked to false from inside re-enters this handler through the else branch,
         /// which hides the label and clears UseRelativePath.
         /// </summary>
-        private void checkBox1_CheckedChanged(object sender, EventArgs e) {
+        private void cbRelativePath_CheckedChanged(object sender, EventArgs e) {
             if(cbRelativePath.Checked) {
                 FolderBrowserDialog dialog = new FolderBrowserDialog();
                 dialog.Description = "Browse for symbols folder";
@@ -1225,12 +1224,12 @@ namespace BMPconvert {
                     cbRelativePath.Checked = false; // cancel relative path
                     return;
                 }
-                string pathee = "";
+                string relativePath = "";
                 try {
-                    pathee = (GetRelativePath(GlobalVar.m_strExeFolder, dialog.SelectedPath));
+                    relativePath = GetRelativePath(GlobalVar.m_strExeFolder, dialog.SelectedPath);
                     SymbolPath.Visible = true;
-                    SymbolPath.Text = pathee;
-                    GlobalVar.m_strRelativeSymbolsPath = pathee;
+                    SymbolPath.Text = relativePath;
+                    GlobalVar.m_strRelativeSymbolsPath = relativePath;
                     GlobalVar.UseRelativePath = true;
                 }
                 catch {
