@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 
-
 namespace BMPconvert
 {
     class DatFileMaker
@@ -60,10 +59,10 @@ namespace BMPconvert
             try
             {
                 // Names from a directory listing may end their folder part in '/' (Mono).
-                int SlachLocation = FileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
+                int SlashLocation = FileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
                 // BinaryWriter writes each char in its Encoding (Default here), so non-ASCII names
                 // can take more than one byte.
-                string StringToWrite = PathToAdd + FileName.Substring(SlachLocation, FileName.Length - SlachLocation);
+                string StringToWrite = PathToAdd + FileName.Substring(SlashLocation, FileName.Length - SlashLocation);
 
                 for (int i = 0; i < StringToWrite.Length; i++)
                 {
@@ -143,7 +142,6 @@ namespace BMPconvert
                     throw new Exception(".dat file maximum size is " + (GlobalVar.MaxInternalMemory/1024).ToString() + " kbytes, overflowed by " + diff.ToString("#.00") + " kbytes.\r\n");
                 }
                                 
-
                 //copy alloc table
                 BinaryReaderTemporaryFile = new BinaryReader(File.Open(WorkingPath + "Alloc.bin", FileMode.Open));
 
@@ -225,7 +223,6 @@ namespace BMPconvert
                     throw new Exception("File allocation table maximum size is" + (GlobalVar.SDCardAllocSize/1024).ToString() + "kbytes, overflowed by " + diff.ToString() +
                     " bytes.\r\nIncrease allocation table size from HTMLtoDISPLAY.ini");
                 }
-
 
                 //copy alloc table
                 BinaryReaderTemporaryFile = new BinaryReader(File.Open(WorkingPath + "Alloc.bin", FileMode.Open));

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 
-
 namespace BMPconvert
 {
     public class LinkFinder

@@ -142,12 +142,11 @@ namespace BMPconvert
             tw = new BinaryWriter(File.Open(CurrentFileName, FileMode.Append), Encoding.Default);
             tw.Write(crc);
 
-
             tw.Close();
         }
         public uint CRC_CalcBlockCRC(uint[] buffer)
         {
-            DateTime AFTER = DateTime.Now;
+            DateTime StartTime = DateTime.Now;
             uint Crc = UInt32.MaxValue;
 
             foreach (uint dword in buffer)
@@ -155,7 +154,7 @@ namespace BMPconvert
                 Crc = Crc32(Crc, dword);
             }
 
-            TimeSpan operationTimespan = DateTime.Now - AFTER;
+            TimeSpan operationTimespan = DateTime.Now - StartTime;
 
             MessageBox.Show(operationTimespan.TotalMilliseconds.ToString());
             return Crc;

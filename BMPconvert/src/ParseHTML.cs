@@ -87,7 +87,6 @@ namespace BMPconvert
 
             Clear();
 
-
             // "<!--" starts a comment. Its text is kept in the tag name, minus carriage returns,
             // and no attributes are parsed.
             if (GetCurrentChar() == '!' && GetCurrentChar(1) == '-' && GetCurrentChar(2) == '-')
@@ -148,7 +147,6 @@ namespace BMPconvert
 
                 AddAttribute();
             }
-
 
             // After the tag, text up to the next '<' becomes its value, with line breaks dropped.
             Advance();  // skip >

@@ -71,7 +71,6 @@ namespace BMPconvert
         public byte Unit = 0;
         static M24_BinWriter BinWriter;
 
-
         /// <summary>
         /// UTF-8 bytes past 32 are cut off, which can split a multi-byte character. Resets
         /// CaptionType to 0, overriding an earlier AddStateText.
@@ -126,7 +125,7 @@ namespace BMPconvert
         /// </summary>
         public void WritePointToFile()
         {
-            ushort tmp;
+            ushort PaddingBytes;
             BinWriter.Write(PointType);
 
             BinWriter.Write(PositionX);
@@ -167,12 +166,11 @@ namespace BMPconvert
             BinWriter.Write(TimerValue);
             
             //allocated points must fit to 4bytes boundary
-            tmp = 0;
             // Padding up to the next multiple of 4. An already aligned count still gets 4 bytes,
-            // e.g. 12 becomes 16 and 13 becomes 16. The padding count is kept in tmp for the zero
-            // bytes written at the end.
-            tmp = (ushort)(4-BytesToFollow % 4);
-            BytesToFollow += tmp;
+            // e.g. 12 becomes 16 and 13 becomes 16. The padding count is kept in PaddingBytes for
+            // the zero bytes written at the end.
+            PaddingBytes = (ushort)(4-BytesToFollow % 4);
+            BytesToFollow += PaddingBytes;
 
             BinWriter.Write(BytesToFollow);
             BinWriter.Write(PassWord);
@@ -241,9 +239,8 @@ namespace BMPconvert
                 BinWriter.Write(MathRegOfPoint2);
             }
 
-
             // Writes the padding computed above so the next point starts on a 4-byte boundary.
-            while (tmp-- > 0)
+            while (PaddingBytes-- > 0)
             {
                 BinWriter.Write((Byte)0);
             }
@@ -390,7 +387,6 @@ namespace BMPconvert
                 }
             }
 
-            
             //input link is [a/b]C/index.php -> index.bin
 
             //remove preceding directories
@@ -451,7 +447,6 @@ namespace BMPconvert
             string StringToCheck = FileName; //INSIDE/HOME.HTM
 
             string LinkTocheck = FileName; //INSIDE/HOME.HTM
-
 
             //remove preceding directories
             if (LinkTocheck.Contains('\\'))
